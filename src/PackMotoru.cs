@@ -578,7 +578,7 @@ internal static class PackMotoru {
         { "tarih",
           DateTime.Now.ToString("dd.MM.yyyy HH:mm") },
         { "atlanan",
-          plan.Dosyalar.Count(d => d.Durum != PackCekirdek.Durum.Dogru) },
+          plan.Dosyalar.Count(d => d.Durum != PackCekirdek.Durum.Kurulacak) },
         { "resmi_atlanan", oyun },
         { "icerik", icerik },
         { "kaynak", eklenenId == null ? "kullanici" : "fivem" }
@@ -908,7 +908,7 @@ internal static class PackMotoru {
           + uzakHata;
 
     List<Dictionary<string, object>> dosyalar
-      = Veri.Liste(paket, "dosyalar");
+      = Veri.Liste(paket, "dosyalar").ToList();
     // Dosya listesi ayrı bir dosya olarak gelebilir
     if (dosyalar.Count == 0 && !indirilmis
       && Veri.S(paket, "liste").StartsWith("/veri/fivem/packler/")) {
@@ -925,7 +925,7 @@ internal static class PackMotoru {
         paket = new Dictionary<string, object>(paket);
         paket["dosyalar"] = liste != null && liste.ContainsKey("dosyalar")
           ? liste["dosyalar"] : new object[0];
-        dosyalar = Veri.Liste(paket, "dosyalar");
+        dosyalar = Veri.Liste(paket, "dosyalar").ToList();
       } catch (Exception e) {
         return "Pack'in dosya listesi alınamadı: " + e.Message;
       }
@@ -950,10 +950,8 @@ internal static class PackMotoru {
     if (dosyalar.Count == 0)
       return "Pack'te FiveM'e kurulacak dosya yok (hepsi "
         + "FiveM'in kendi dosyalarının kopyası).";
-    // GtaKlasoru is compared with an empty string here. A null from GtaBul is not treated as
-    // missing.
     if (dosyalar.Any(d => GtaYolu(Veri.S(d, "yol")))
-      && GtaKlasoru == "")
+      && string.IsNullOrEmpty(GtaKlasoru))
       return "Pack'te ses dosyası var ama GTA V klasörü bulunamadı.";
 
     try {
@@ -1534,7 +1532,7 @@ internal static class PackMotoru {
           p = Veri.Json(File.ReadAllText(
             Path.Combine(kl, "paket.json")));
         } catch { continue; }
-        List<Dictionary<string, object>> pd = Veri.Liste(p, "dosyalar");
+        List<Dictionary<string, object>> pd = Veri.Liste(p, "dosyalar").ToList();
         // A store pack matches only with the same number of files, the same paths, and equal size
         // and SHA-256 for each. The oz cache hashes each FiveM file at most once across all store
         // folders.
