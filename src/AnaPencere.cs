@@ -255,6 +255,8 @@ class AnaPencere : Form
             case "fivem": FiveMSayfasi(); break;
             case "fivem/packs": if (PackMotoru.Acik) PackSayfasi(); else FiveMSayfasi(); break;
             case "fivem/commands": KomutSayfasi(); break;
+            case "fivem/plugins": EklentiSayfasi(); break;
+            case "fivem/themes": TemaSayfasi(); break;
             case "discord": DiscordSayfasi(); break;
             case "discord/plugins": DiscordEklentiSayfasi(); break;
             case "discord/themes": DiscordTemaSayfasi(); break;
@@ -385,6 +387,8 @@ class AnaPencere : Form
         ust.Alt = "F8 komutları ve grafik / ses pack'leri";
 
         SiteUyarisi();
+        Ekle(new QuaranixFKarti { Yenile = () => Goster(anahtar, true) });
+        Ekle(new SayfaBaglantilari(k => menu.Sec(k)));
         Ekle(new Baslik("Kısayollar"));
         var kisayollar = new List<Tuple<string, string, string, Func<string>>>
         {

@@ -176,7 +176,7 @@ class AviMjpegYazici : IDisposable {
         W4("vids"); W4("MJPG"); WU(0); WW(0); WW(0);
         WU(0); WU(1); WU((uint)fps); WU(0);
         strhLenPos = akis.Position; WU(0);
-        WU(0); WS(-1); WU(0); WS(0); WS(0); WS(genislik); WS(yukseklik);
+        WU(0); WS(-1); WU(0); WW(0); WW(0); WW((ushort)genislik); WW((ushort)yukseklik);
         W4("strf"); WU(40);
         WU(40); WS(genislik); WS(yukseklik); WW(1); WW(24);
         W4("MJPG"); WU(0); WS(0); WS(0); WU(0); WU(0);

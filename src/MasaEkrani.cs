@@ -12,6 +12,7 @@ using Microsoft.Win32;
 // COM kullanılamazsa tüm masaüstüne atama eski yoldan yapılır.
 internal static partial class MasaEkrani
 {
+    [ComImport, Guid("C2CF3110-460E-4FC1-B9D0-8A1C0C9CC4BD")] class DesktopWallpaper { }
     [ComImport, Guid("B92B56A9-8B55-4E14-9A89-0199BBB6F93B"),
      InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     interface IDesktopWallpaper

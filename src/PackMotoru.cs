@@ -958,7 +958,7 @@ internal static class PackMotoru {
       Directory.CreateDirectory(depo);
       // Eski ya da yanlış pack'in dosyalarını depodan temizle
       HashSet<string> izinli = new HashSet<string>(dosyalar.Select(d =>
-        Path.Combine(depo, Veri.S(d, "yol").Replace('/', '\\'))
+        Path.Combine(depo, Veri.S(d, "yol").Replace('/', Path.DirectorySeparatorChar))
           .ToLowerInvariant()));
       izinli.Add(kayitDosya.ToLowerInvariant());
       foreach (string y in Directory.GetFiles(depo, "*",

@@ -314,7 +314,6 @@ class KayitEkrani : Form
         if (!kayitDevam) return;
         kayitDevam = false;
         // Yazıcının bitirmesini beklemiyoruz.
-        lock (liveKilit) { liveKuyruk = null; }
     }
 
     string OlusturDosyaYolu()

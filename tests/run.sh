@@ -1,5 +1,18 @@
 #!/bin/bash
-# Builds the program, the stand-ins and the tests, then runs every test under Xvfb with MONO_IOMAP=all.
+# Builds the program, the stand-ins and the tests, starts the site stand-in, and runs every test
+# under Xvfb with MONO_IOMAP=all. Program data goes to a fresh temporary home (XDG folders).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-MONO_IOMAP=all xvfb-run -a dotnet test tests/QuaraNix.Tests.csproj
+gecici=$(mktemp -d)
+export XDG_DATA_HOME=$gecici/veri XDG_CONFIG_HOME=$gecici/ayar QUARANIX_PORT=18765
+bash stubs/hazirla.sh
+dotnet build tests/QuaraNix.Tests.csproj
+. stubs/ortam.sh
+# The site works on a copy of its data so the tests may change its settings.
+cp -r stubs/site "$gecici/site"
+export QUARANIX_SITE_VERI=$gecici/site
+mono stubs/site/bin/Debug/net48/QuaraNixSite.exe $QUARANIX_PORT "$gecici/site" > "$gecici/site.log" 2>&1 &
+site=$!
+trap 'kill $site 2>/dev/null; rm -rf "$gecici"' EXIT
+for i in $(seq 50); do curl -s -o /dev/null "$QUARANIX_SITE/api/katalog" && break; sleep 0.2; done
+xvfb-run -a -s "-screen 0 1280x800x24" dotnet test tests/QuaraNix.Tests.csproj --no-build

@@ -34,6 +34,11 @@ int SetForegroundWindow(HWND h) { return 0; }
 int GetWindowPlacement(HWND h, void *y) { return 0; }
 int SetWindowPlacement(HWND h, const void *y) { return 0; }
 int GetMonitorInfoW(void *m, void *bilgi) { return 0; }
+int GetCursorInfo(void *bilgi) { return 0; }
+void *GetDC(HWND h) { return 0; }
+int ReleaseDC(HWND h, void *dc) { return 0; }
+int UpdateLayeredWindow(HWND h, void *hedef, void *konum, void *boy, void *kaynak, void *kaynakKonum, uint32_t renk, void *karisim, uint32_t bayrak) { return 0; }
+int SetWindowCompositionAttribute(HWND h, void *veri) { return 0; }
 
 /* RECT is four ints. */
 int GetWindowRect(HWND h, int32_t *r) { if (r) memset(r, 0, 16); return 0; }
