@@ -180,7 +180,7 @@ static class Veri {
     Func<Dictionary<string, object>, string, bool> b = (d, ad) => { object v; return d.TryGetValue(ad, out v) && v is bool && (bool)v; };
     // Parsed with the invariant culture so "0.5" reads the same on comma-decimal systems. A
     // missing or unparsable value gives the default.
-    Func<Dictionary<string, object>, string, double, double> sayi = (d, ad, v) => { object x; double s; return d.TryGetValue(ad, out x) && x != null && double.TryParse(x.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out s) ? s : v; };
+    Func<Dictionary<string, object>, string, double, double> sayi = (d, ad, v) => { object x; double s; return d.TryGetValue(ad, out x) && x != null && double.TryParse(Convert.ToString(x, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out s) ? s : v; };
     foreach (var m in Liste(f, "komutlar")) {
       var komut = new FiveMKomut { Id = S(m, "id"), Kategori = S(m, "kategori"), Ad = S(m, "ad"), Aciklama = S(m, "aciklama"),
         Sablon = S(m, "sablon"), Sunucu = b(m, "sunucu"), SadeceAcik = b(m, "acik"), Yeniden = b(m, "yeniden") };
