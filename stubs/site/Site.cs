@@ -150,12 +150,12 @@ static class Site
 
     // Mono 6.8'de Process.Start(url) (UseShellExecute) xdg-open'a hiç ulaşmaz: yalnız adresin kendisi
     // PATH'te çalıştırılabilir bir dosya olarak bulunursa onu çalıştırır. Bu yüzden verilen her giriş
-    // adresi için tarayici/ altında o adla, adresi xdg-open'a veren küçük bir betik bırakılır
-    // (README'nin başlatma komutu tarayici/ klasörünü PATH'e koyar).
+    // adresi için tarayici/ altında o adla, adresi xdg-open'a veren küçük bir betik bırakılır. tarayici/
+    // veri klasöründe değil exe'nin stubs/site'ındadır: stubs/ortam.sh onu PATH'e koyar.
     static void TarayiciHazirla(string url)
     {
         try {
-            string dosya = Path.Combine(Kok, "tarayici", url);
+            string dosya = Path.Combine(KokBul(), "tarayici", url);
             Directory.CreateDirectory(Path.GetDirectoryName(dosya));
             File.WriteAllText(dosya, "#!/bin/sh\nexec xdg-open '" + url + "'\n");
             System.Diagnostics.Process.Start("chmod", "+x \"" + dosya + "\"").WaitForExit();

@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+// Dış programların stand-in'leri (stubs/kur.sh serer) üzerinde: sitedeki pack'in FiveM'e kurulup
+// kaldırılması ve QuaraNix Discord'un Discord'a kurulması, site stand-in'inden indirerek.
+public class DisProgramTests
+{
+    static string SiteDosyasi(string goreli)
+    {
+        return Path.Combine(Environment.GetEnvironmentVariable("QUARANIX_SITE_VERI"), "veri", goreli);
+    }
+
+    [Fact]
+    public void SitePacki_IndirilipKurulurKaldirilincaFiveMEskiHalineDoner()
+    {
+        string app = Yol.FiveMApp, rpf = Path.Combine(app, "mods", "gunbatimi.rpf");
+        Assert.True(Yol.FiveMGecerli(app));
+        try
+        {
+            Assert.Null(PackMotoru.Kur("pack_gunbatimi", _ => { }));
+            Assert.Equal("pack_gunbatimi", PackMotoru.KuruluId);
+            Assert.Equal(File.ReadAllBytes(SiteDosyasi("fivem/packler/pack_gunbatimi/mods/gunbatimi.rpf")), File.ReadAllBytes(rpf));
+            Assert.True(File.Exists(Path.Combine(app, "citizen", "common", "data", "timecycle", "gunbatimi_mods.xml")));
+
+            Assert.Null(PackMotoru.Kaldir(_ => { }));
+            Assert.Null(PackMotoru.KuruluId);
+            Assert.False(File.Exists(rpf));
+            Assert.False(File.Exists(Path.Combine(app, "citizen", "common", "data", "timecycle", "gunbatimi_mods.xml")));
+            // Kopyası bilgisayarda kalır; tekrar kurarken indirilmez.
+            Assert.True(PackMotoru.Kayitli("pack_gunbatimi"));
+        }
+        finally { PackMotoru.Kaldir(_ => { }); PackMotoru.DepoSil("pack_gunbatimi"); }
+    }
+
+    [Fact]
+    public void DiscordModu_SitedenIndirilipDiscordaBaglanir()
+    {
+        string kaynak = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Discord", "app-1.0.9170", "resources");
+        DateTime bas = DateTime.Now.AddSeconds(-1);
+        try
+        {
+            Assert.Null(VencordY.Kur(_ => { }));
+            Assert.True(VencordY.Kurulu);
+            // Discord'un app.asar'ı sitedeki yükleyiciyi taşır; asıl app _app.asar olarak yanında durur.
+            Assert.Contains(File.ReadAllText(SiteDosyasi("discord/istemci/yukleyici.js")).Trim(), File.ReadAllText(Path.Combine(kaynak, "app.asar")));
+            Assert.Contains("Stand-in: Discord", File.ReadAllText(Path.Combine(kaynak, "_app.asar")));
+            // Update.exe Discord'u arkada açar.
+            Assert.True(SpinWait.SpinUntil(() => VencordY.DiscordAcik, 5000));
+        }
+        finally
+        {
+            foreach (Process p in Process.GetProcessesByName("Discord").Where(p => p.StartTime >= bas))
+                try { p.Kill(); } catch { }
+        }
+    }
+}
