@@ -15,4 +15,6 @@ mono stubs/site/bin/Debug/net48/QuaraNixSite.exe $QUARANIX_PORT "$gecici/site" >
 site=$!
 trap 'kill $site 2>/dev/null; rm -rf "$gecici"' EXIT
 for i in $(seq 50); do curl -s -o /dev/null "$QUARANIX_SITE/api/katalog" && break; sleep 0.2; done
-xvfb-run -a -s "-screen 0 1280x800x24" dotnet test tests/QuaraNix.Tests.csproj --no-build
+xvfb-run -a -s "-screen 0 1280x800x24" dotnet test tests/QuaraNix.Tests.csproj --no-build | tee "$gecici/test.log"
+# The runner's summary as a plain closing line.
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$gecici/test.log" | tail -1
