@@ -13,8 +13,15 @@ cp -r stubs/site "$gecici/site"
 export QUARANIX_SITE_VERI=$gecici/site
 mono stubs/site/bin/Debug/net48/QuaraNixSite.exe $QUARANIX_PORT "$gecici/site" > "$gecici/site.log" 2>&1 &
 site=$!
-trap 'kill $site 2>/dev/null; rm -rf "$gecici"' EXIT
+# Xvfb takes the first display it can really open (-displayfd) and writes its number when it is
+# ready; without it no window can be made, so its own log is shown and the run stops.
+Xvfb -displayfd 3 -screen 0 1280x800x24 3>"$gecici/ekran" > "$gecici/xvfb.log" 2>&1 &
+xvfb=$!
+trap 'kill $site $xvfb 2>/dev/null; rm -rf "$gecici"' EXIT
+for i in $(seq 100); do [ -s "$gecici/ekran" ] && break; sleep 0.1; done
+[ -s "$gecici/ekran" ] || { echo "Xvfb did not start:"; cat "$gecici/xvfb.log"; exit 1; }
+export DISPLAY=:$(cat "$gecici/ekran")
 for i in $(seq 50); do curl -s -o /dev/null "$QUARANIX_SITE/api/katalog" && break; sleep 0.2; done
-xvfb-run -a -s "-screen 0 1280x800x24" dotnet test tests/QuaraNix.Tests.csproj --no-build | tee "$gecici/test.log"
+dotnet test tests/QuaraNix.Tests.csproj --no-build | tee "$gecici/test.log"
 # The runner's summary as a plain closing line.
 sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$gecici/test.log" | tail -1
