@@ -14,12 +14,12 @@ export QUARANIX_SITE_VERI=$gecici/site
 mono stubs/site/bin/Debug/net48/QuaraNixSite.exe $QUARANIX_PORT "$gecici/site" > "$gecici/site.log" 2>&1 &
 site=$!
 # Xvfb takes the first display it can really open (-displayfd) and writes its number when it is
-# ready; without it no window can be made, so its own log is shown and the run stops.
+# ready; without it no window can be made, so its log is shown if it is gone, and the run stops.
 Xvfb -displayfd 3 -screen 0 1280x800x24 3>"$gecici/ekran" > "$gecici/xvfb.log" 2>&1 &
 xvfb=$!
-trap 'kill $site $xvfb 2>/dev/null; rm -rf "$gecici"' EXIT
+trap 'kill -0 $xvfb 2>/dev/null || cat "$gecici/xvfb.log"; kill $site $xvfb 2>/dev/null; rm -rf "$gecici"' EXIT
 for i in $(seq 100); do [ -s "$gecici/ekran" ] && break; sleep 0.1; done
-[ -s "$gecici/ekran" ] || { echo "Xvfb did not start:"; cat "$gecici/xvfb.log"; exit 1; }
+[ -s "$gecici/ekran" ] || { echo "Xvfb did not start:"; exit 1; }
 export DISPLAY=:$(cat "$gecici/ekran")
 for i in $(seq 50); do curl -s -o /dev/null "$QUARANIX_SITE/api/katalog" && break; sleep 0.2; done
 dotnet test tests/QuaraNix.Tests.csproj --no-build | tee "$gecici/test.log"
