@@ -359,6 +359,7 @@ class AnaPencere : Form
             {
                 if (!Diyalog.Sor(this, "Çıkış yapılsın mı?", "Bulut yedeğin silinmez; tekrar giriş yapınca geri gelir.", "Çıkış yap", "Vazgeç")) return;
                 Hesap.Cikis();
+                menu.Invalidate();
                 Goster(anahtar);
                 PerdeGoster("Çıkış yapıldı. QuaraNix'i kullanmak için tekrar giriş yap.");
             },

@@ -174,7 +174,7 @@ static class Kurulum
 
     public static Process[] FivemSurecleri()
     {
-        return Process.GetProcesses().Where(p => p.ProcessName.StartsWith("FiveM", StringComparison.OrdinalIgnoreCase)).ToArray();
+        return Process.GetProcesses().Where(p => { try { return p.ProcessName.StartsWith("FiveM", StringComparison.OrdinalIgnoreCase); } catch (InvalidOperationException) { return false; } }).ToArray();
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Web.Script.Serialization;
 using PackCekirdek;
@@ -70,7 +71,10 @@ public class PackTests : IDisposable
         try
         {
             Yol.FiveMApp = app;
-            Assert.Null(PackMotoru.YerelEkle(new[] { pack }, "i5 deneme", _ => { }));
+            // Arşivden ekle: pack bir üst klasörüyle zip içinde
+            string zip = pack + ".zip";
+            ZipFile.CreateFromDirectory(pack, zip, CompressionLevel.Fastest, true);
+            Assert.Null(PackMotoru.YerelEkle(new[] { zip }, "i5 deneme", _ => { }));
             id = PackMotoru.Yereller().Last(e => Veri.S(e, "ad") == "i5 deneme")["id"].ToString();
             Assert.Null(PackMotoru.Kur(id, _ => { }));
             Assert.True(File.Exists(Path.Combine(app, "mods", "araba.rpf")));

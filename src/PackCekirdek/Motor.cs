@@ -509,9 +509,9 @@ namespace PackCekirdek
                 {
                     using (var zip = ZipFile.OpenRead(arsiv))
                     {
-                        // The trailing backslash keeps a sibling folder such as "...\12" from
+                        // The trailing separator keeps a sibling folder such as "...\12" from
                         // passing the prefix test for "...\1".
-                        string kok = Path.GetFullPath(hedef) + "\\";
+                        string kok = Path.GetFullPath(hedef) + Path.DirectorySeparatorChar;
                         foreach (var girdi in zip.Entries)
                         {
                             if (girdi.FullName.EndsWith("/") || girdi.FullName.EndsWith("\\")) continue;
