@@ -10,7 +10,7 @@ set -eu
 KUR_STUBS=$(cd "$(dirname "$0")" && pwd)
 export KUR_STUBS
 exec python3 - "$@" <<'PY'
-import hashlib, io, json, os, shutil, struct, sys, zipfile, zlib
+import hashlib, io, json, os, shutil, struct, subprocess, sys, zipfile, zlib
 
 STUBS = os.environ["KUR_STUBS"]
 EV = os.path.expanduser("~")
@@ -18,6 +18,8 @@ VERI = os.environ.get("XDG_DATA_HOME") or os.path.join(EV, ".local", "share")
 AYAR = os.environ.get("XDG_CONFIG_HOME") or os.path.join(EV, ".config")
 FIVEM = os.path.join(VERI, "FiveM")
 APP = os.path.join(FIVEM, "FiveM.app")
+# FiveM'in kendi dosyaları FiveM.exe stand-in'inin "indirdiği" yer: açılınca eksikleri buradan FiveM.app'e koyar
+KENDI = os.path.join(FIVEM, ".quaranix-stand-in-dosyalar")
 GTA = os.path.join(VERI, "Grand Theft Auto V")
 DISCORD = os.path.join(VERI, "Discord")
 DISCORD_APP = os.path.join(DISCORD, "app-1.0.9170")
@@ -116,7 +118,7 @@ def icerik_dizini():
              "<!-- Stand-in: FiveM'in content_index.xml'i; FiveM'in kendi dosyaları (stubs/kur.sh yazar). -->",
              "<ContentIndex>"]
     for g in RESMI:
-        with open(yol(APP, g), "rb") as f:
+        with open(yol(KENDI, g), "rb") as f:
             v = f.read()
         satir.append('  <ContentFile Name="%s" Size="%d" SHA1Hash="%s" />' % (g.replace("/", "\\"), len(v), hashlib.sha1(v).hexdigest().upper()))
     return ("\r\n".join(satir + ["</ContentIndex>", ""])).encode()
@@ -132,14 +134,18 @@ if "--sifirla" in argv:
     argv = [a for a in argv if a != "--sifirla"]
 
 if kok(FIVEM) and kok(GTA):
-    dosya(os.path.join(FIVEM, "FiveM.exe"), b"")
+    dosya(os.path.join(FIVEM, "FiveM.exe"), sablon("fivem/FiveM.exe"), calisir=True)
     dosya(os.path.join(APP, "CitizenFX.ini"), sablon("fivem/FiveM.app/CitizenFX.ini").replace(b"@GTA@", GTA.encode()))
-    dosya(os.path.join(APP, "CoreRT.dll"), b"")
-    dosya(yol(APP, "citizen/common/data/gameconfig.xml"), sablon("fivem/FiveM.app/citizen/common/data/gameconfig.xml"))
-    dosya(yol(APP, "citizen/ui.zip"), ui_zip)
-    for k in ("mods", "plugins", "citizen/platform/data", "data/game-storage", "data/nui-storage"):
+    dosya(os.path.join(KENDI, "CoreRT.dll"), b"")
+    dosya(yol(KENDI, "citizen/common/data/gameconfig.xml"), sablon("fivem/FiveM.app/citizen/common/data/gameconfig.xml"))
+    dosya(yol(KENDI, "citizen/ui.zip"), ui_zip)
+    for k in ("mods", "plugins", "citizen/platform/data"):
+        os.makedirs(yol(KENDI, k), exist_ok=True)
+    for k in ("data/game-storage", "data/nui-storage"):
         os.makedirs(yol(APP, k), exist_ok=True)
-    dosya(os.path.join(APP, "content_index.xml"), icerik_dizini)
+    dosya(os.path.join(KENDI, "content_index.xml"), icerik_dizini)
+    # FiveM ilk açılışta kendi dosyalarını FiveM.app'e koyar
+    subprocess.run([os.path.join(FIVEM, "FiveM.exe")])
     dosya(os.path.join(GTA, "GTA5.exe"), b"")
     for s in SESLER:
         dosya(yol(GTA, "x64/audio/sfx/" + s), ("RPF7 stand-in: GTA V x64\\audio\\sfx\\%s\n" % s).encode())

@@ -42,6 +42,10 @@ public class SiteTests
         {
             GirisYap();
             File.WriteAllText(SiteAyarlari, eski.Replace("\"erken_erisim\": [\"100000000000000001\"]", "\"erken_erisim\": []"));
+            // Sayfa değişince katalog oturumla yenilenir; geçmeyen oturuma 401 (AnaPencere perdeyi açar)
+            string hata;
+            Veri.SitedenYenile(out hata);
+            Assert.Contains("(401)", hata);
             Assert.Equal(401, Hesap.Dogrula());
             Assert.False(Hesap.Girisli);
             Assert.Equal(Hesap.ErkenErisimMesaji, Hesap.Giris(m => { }));

@@ -99,6 +99,8 @@ static class Site
     {
         string yol = c.Request.Url.AbsolutePath, y = c.Request.HttpMethod + " " + yol;
         var hesap = Oturum(c);
+        // Katalog ve pack listesi girişsiz de alınır; geçersiz bir oturumla istenirse 401 (/api/ben gibi)
+        if (hesap == null && Token(c) != "" && (y == "GET /api/katalog" || y == "GET /api/packler")) return Hata(401, "Oturumun geçersiz; tekrar giriş yap.");
         switch (y) {
             case "POST /api/giris/baslat": return GirisBaslat(c);
             case "GET /api/giris/git": return GirisGit(Sorgu(c, "kod"));
