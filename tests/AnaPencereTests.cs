@@ -77,4 +77,34 @@ public class AnaPencereTests
         }
         finally { Hesap.Cikis(); }
     }
+
+    // Arka plan kütüphanesi: etiket ve kelimeyle arama sitenin eşleşen videolarını getirir; eşleşmeyen kelime hiçbirini.
+    [Fact]
+    public void Kutuphane_EtiketVeKelimeyleAramaEslesenleriGetirir()
+    {
+        const BindingFlags ozel = BindingFlags.NonPublic | BindingFlags.Instance;
+        try
+        {
+            Assert.Null(Hesap.Giris(m => { }));
+            Ac(f =>
+            {
+                typeof(AnaPencere).GetMethod("Goster", ozel).Invoke(f, new object[] { "discord/library", false });
+                Func<string, string, string[]> ara = (etiket, kelime) =>
+                {
+                    typeof(AnaPencere).GetField("kutEtiket", ozel).SetValue(f, etiket);
+                    typeof(AnaPencere).GetField("kutKelime", ozel).SetValue(f, kelime);
+                    typeof(AnaPencere).GetMethod("KutuphaneAra", ozel).Invoke(f, new object[] { false });
+                    string anahtar = etiket + "|" + kelime + "|1";
+                    for (int i = 0; i < 200 && Alan(f, "kutHata") == null && ((bool)Alan(f, "kutYukleniyor") || (string)Alan(f, "kutSorgu") != anahtar); i++)
+                    { Application.DoEvents(); Thread.Sleep(25); }
+                    Assert.Null(Alan(f, "kutHata"));
+                    return ((List<Dictionary<string, object>>)Alan(f, "kutVideolar")).Select(v => Veri.S(v, "id")).ToArray();
+                };
+                Assert.Equal(new[] { "qNx0Siyah01", "qNx0Siyah03", "qNx0Neon001" }, ara("black", "siyah"));
+                Assert.Equal(new[] { "qNx0Lofi001" }, ara("", "kedi"));
+                Assert.Empty(ara("", "bulunmayan"));
+            });
+        }
+        finally { Hesap.Cikis(); }
+    }
 }

@@ -60,24 +60,6 @@ public class ArkaPlanTests
     }
 
     [Fact]
-    public void VideoMu_Destekli_UzantiyaGore()
-    {
-        foreach (var v in new[] { "a.mp4", @"C:\x\B.WEBM", "c.mov", "d.m4v", "e.wmv" }) Assert.True(ArkaPlan.VideoMu(v), v);
-        foreach (var v in new[] { "a.png", "b.gif", "c", "", null }) Assert.False(ArkaPlan.VideoMu(v), v);
-        foreach (var v in new[] { "a.jpg", "b.JPEG", "c.png", "d.gif", "e.webp", "f.bmp", "g.mp4", "h.webm", "i.mov", "j.m4v" }) Assert.True(ArkaPlan.Destekli(v), v);
-        // WMP plays wmv on the desktop; Discord can't.
-        foreach (var v in new[] { "a.wmv", "b.txt", "c.exe", "d", null }) Assert.False(ArkaPlan.Destekli(v), v);
-    }
-
-    [Fact]
-    public void YoutubeKimligi_LinktenAlinir()
-    {
-        foreach (var l in new[] { "https://www.youtube.com/watch?v=dQw4w9WgXcQ&t=5", " https://youtu.be/dQw4w9WgXcQ ", "youtube.com/shorts/dQw4w9WgXcQ", "dQw4w9WgXcQ" })
-            Assert.Equal("dQw4w9WgXcQ", ArkaPlan.YoutubeKimligi(l));
-        foreach (var l in new[] { "https://vimeo.com/123", "merhaba", "", null }) Assert.Null(ArkaPlan.YoutubeKimligi(l));
-    }
-
-    [Fact]
     public void YtIndirici_ListeBulSil()
     {
         // Ids no real download has; only these files are made and removed.

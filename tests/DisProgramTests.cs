@@ -51,10 +51,55 @@ public class DisProgramTests
             // Update.exe Discord'u arkada açar.
             Assert.True(SpinWait.SpinUntil(() => VencordY.DiscordAcik, 5000));
         }
-        finally
+        finally { DiscordKapat(bas); }
+    }
+
+    static void DiscordKapat(DateTime bas)
+    {
+        foreach (Process p in Process.GetProcessesByName("Discord").Where(p => p.StartTime >= bas))
+            try { p.Kill(); p.WaitForExit(5000); } catch { }
+    }
+
+    // Discord eklenti ve temaları (Discord kapalıyken): eklenti settings.json'a, site teması indirilip enabledThemes'e.
+    [Fact]
+    public void DiscordEklentiVeSiteTemasi_AyaraYazilirTemaIner()
+    {
+        DateTime bas = DateTime.Now.AddSeconds(-1);
+        string hata, ayar = Path.Combine(VencordY.Klasor, "settings", "settings.json"), tema = "quaranix-mor_gece.theme.css";
+        Veri.SitedenYenile(out hata);
+        Veri.KatalogYukle();
+        // Kur, Discord'u arkada açar; kapanınca değişiklikler hemen dosyaya yazılır.
+        if (!VencordY.Kurulu) { Assert.Null(VencordY.Kur(_ => { })); SpinWait.SpinUntil(() => VencordY.DiscordAcik, 5000); }
+        DiscordKapat(bas);
+        Assert.False(VencordY.DiscordAcik);
+        try
         {
-            foreach (Process p in Process.GetProcessesByName("Discord").Where(p => p.StartTime >= bas))
-                try { p.Kill(); } catch { }
+            Veri.Degistir("dc:BetterFolders", true);
+            Veri.Degistir("dcs:mor_gece", true);
+            var s = Veri.Json(File.ReadAllText(ayar));
+            Assert.Equal(true, Veri.Alt(Veri.Alt(s, "plugins"), "BetterFolders")["enabled"]);
+            Assert.Contains(tema, Veri.Dizgiler(s, "enabledThemes"));
+            Assert.Equal(File.ReadAllBytes(SiteDosyasi("discord/temalar/mor_gece.css")), File.ReadAllBytes(Path.Combine(VencordY.TemaKlasoru, tema)));
         }
+        finally { Veri.Degistir("dc:BetterFolders", false); Veri.Degistir("dcs:mor_gece", false); }
+    }
+
+    // QuaranixF: Kur siteden paketi Cf'ye serer (Mono'da WScript.Shell COM'u yok: kısayol adımında durur); Kaldır siler.
+    [Fact]
+    public void QuaranixF_KurPaketiSererKaldirSiler()
+    {
+        string not;
+        try { Kurulum.Kur(false, out not); } catch (Exception) { }
+        try
+        {
+            Assert.Equal(File.ReadAllBytes(SiteDosyasi("fivem/paket/quaranix/yamalar.json")), File.ReadAllBytes(Path.Combine(Yol.Yama, "yamalar.json")));
+            Assert.Equal(File.ReadAllBytes(SiteDosyasi("fivem/paket/yardimci/yardimci.js")), File.ReadAllBytes(Path.Combine(Yol.Yardimci, "yardimci.js")));
+            Assert.StartsWith("window.CF_KURULUM = ", File.ReadAllText(Yol.Kurulum));
+            Assert.Contains("yardimci.js", File.ReadAllText(Yol.Baslatici));
+            Assert.True(Kurulum.Kurulu);
+        }
+        finally { Kurulum.Kaldir(); }
+        Assert.False(Kurulum.Kurulu);
+        Assert.False(Directory.Exists(Yol.Yama) || Directory.Exists(Yol.Yardimci) || File.Exists(Yol.Kurulum) || File.Exists(Yol.Baslatici));
     }
 }

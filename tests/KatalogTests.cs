@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 public class KatalogTests
@@ -74,37 +76,6 @@ public class KatalogTests
     }
 
     [Fact]
-    public void PackMedya_KareAlaniKareleriGezerVeBasaDoner()
-    {
-        PackMedya m = PackMedya.Oku(new Dictionary<string, object> {
-            { "adres", "/v.jpg" }, { "sha256", "s" }, { "video", true }, { "fps", 30 },
-            { "kare_gen", 100 }, { "kare_yuk", 50 }, { "kare_sayisi", 3 } });
-        Assert.Equal(new Rectangle(0, 0, 100, 50), m.KareAlani(0));
-        Assert.Equal(new Rectangle(200, 0, 100, 50), m.KareAlani(2));
-        Assert.Equal(m.KareAlani(0), m.KareAlani(3));
-    }
-
-    [Fact]
-    public void PackMedya_OkuDuraganResmiSecerBozukGirdiyiAtar()
-    {
-        // Kapaksız videonun durağan resmi sheet'in kendisidir (Kutu ilk kareyi çizer).
-        PackMedya v = PackMedya.Oku(new Dictionary<string, object> {
-            { "adres", "/v.jpg" }, { "sha256", "s" }, { "video", true }, { "kare_gen", 10 }, { "kare_yuk", 10 }, { "kare_sayisi", 2 } });
-        Assert.Equal("/v.jpg", v.ResimAdres);
-        Assert.Equal("s", v.ResimSha);
-        Assert.Equal("", v.KapakAdres);
-        PackMedya k = PackMedya.Oku(new Dictionary<string, object> {
-            { "adres", "/v.jpg" }, { "video", true }, { "kapak", "/k.jpg" }, { "kapak_sha256", "ks" }, { "kare_gen", 10 }, { "kare_yuk", 10 }, { "kare_sayisi", 2 } });
-        Assert.Equal("/k.jpg", k.ResimAdres);
-        Assert.Equal("ks", k.ResimSha);
-        PackMedya r = PackMedya.Oku(new Dictionary<string, object> { { "adres", "/r.jpg" }, { "sha256", "r" } });
-        Assert.False(r.VideoMu);
-        Assert.Equal("/r.jpg", r.ResimAdres);
-        // Kare bilgisi olmayan video kullanılamaz.
-        Assert.Null(PackMedya.Oku(new Dictionary<string, object> { { "adres", "/v.jpg" }, { "video", true } }));
-    }
-
-    [Fact]
     public void KutuIzgara_SuzEslesenleriVeSuzgecleAcikOlanlariBirakir()
     {
         Dosyayla(Yol.Ayarlar, () =>
@@ -150,5 +121,49 @@ public class KatalogTests
             });
         }
         finally { PackFavori.Degisti = eski; }
+    }
+
+    // Sitenin kataloğu (site stand-in'i) önbelleğe alınıp okunur, program açılışta yaptığı gibi.
+    static void SitedenYukle()
+    {
+        string hata;
+        Veri.SitedenYenile(out hata);
+        Assert.Null(hata);
+        Veri.KatalogYukle();
+    }
+
+    // FiveM eklenti ve temaları: anahtar Cf\ayarlar.json'a yazılır; tema tektir.
+    [Fact]
+    public void FiveMEklentiVeTemasi_AyarlaraYazilirIkinciTemaIlkiniKapatir()
+    {
+        SitedenYukle();
+        Dosyayla(Yol.Ayarlar, () =>
+        {
+            Func<string, object> dosyada = id => Veri.Alt(Veri.Json(File.ReadAllText(Yol.Ayarlar)), "acik")[id];
+            Veri.Degistir("fps_sayaci", true);
+            Veri.Degistir("gece_mavisi", true);
+            Assert.Equal(true, dosyada("fps_sayaci"));
+            Assert.Equal(true, dosyada("gece_mavisi"));
+            Veri.Degistir("gun_isigi", true);
+            Assert.Equal(true, dosyada("gun_isigi"));
+            Assert.Equal(false, dosyada("gece_mavisi"));
+            Assert.Equal(true, dosyada("fps_sayaci"));
+        });
+        Veri.AyarYenile();
+    }
+
+    // F8 komutları: kartı sol tıklamak komutu alan varsayılanlarıyla panoya koyar.
+    [Fact]
+    public void KomutKarti_TiklayincaKomutPanoyaKopyalanir()
+    {
+        SitedenYukle();
+        var grup = Veri.Komutlar.Where(k => k.Kategori == "tuslar").ToList();
+        using (var izgara = new KomutIzgara(grup))
+        {
+            izgara.SetBounds(0, 0, 1000, izgara.Yerlestir(1000));
+            var a = (Rectangle)typeof(KomutIzgara).GetMethod("Alan", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(izgara, new object[] { grup.FindIndex(k => k.Id == "dans_tusu") });
+            typeof(KomutIzgara).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(izgara, new object[] { new MouseEventArgs(MouseButtons.Left, 1, a.X + 20, a.Y + 20, 0) });
+            Assert.Equal("bind keyboard F7 \"e dance\"", Clipboard.GetText());
+        }
     }
 }

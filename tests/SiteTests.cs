@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 // Hesap ve Veri, çalışan site stand-in'ine ($QUARANIX_SITE, verisi $QUARANIX_SITE_VERI) karşı.
@@ -98,5 +100,61 @@ public class SiteTests
                 if (eski[i] != null) File.WriteAllBytes(dosyalar[i], eski[i]); else File.Delete(dosyalar[i]);
             Veri.KatalogYukle();
         }
+    }
+
+    // "Bize yaz": GeriBildirimPenceresi'nin Gönder'i siteye gider; pencerenin alt sınırı altındaki metin gitmez.
+    [Fact]
+    public void GeriBildirim_SiteyeUlasirKisaMetinReddedilir()
+    {
+        string kayit = Path.Combine(Environment.GetEnvironmentVariable("QUARANIX_SITE_VERI"), "durum", "geri-bildirim.txt");
+        string metin = "Pack sayfası çok güzel " + Guid.NewGuid().ToString("N");
+        Func<Form, string, object> alan = (f, ad) => f.GetType().GetField(ad, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+        try
+        {
+            GirisYap();
+            using (var f = (Form)Activator.CreateInstance(typeof(GeriBildirimPenceresi), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "oneri" }, null))
+            {
+                f.Show();
+                var gonder = f.GetType().GetMethod("Gonder", BindingFlags.NonPublic | BindingFlags.Instance);
+                var kutu = (TextBox)alan(f, "kutu");
+                kutu.Text = " ab ";
+                gonder.Invoke(f, null);
+                Assert.Equal("Birkaç kelime yaz.", alan(f, "durum"));
+                kutu.Text = metin;
+                gonder.Invoke(f, null);
+                for (int i = 0; i < 100 && !(bool)alan(f, "gonderildi"); i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+                Assert.True((bool)alan(f, "gonderildi"), (string)alan(f, "durum"));
+            }
+            Assert.Contains("[oneri] deneme (100000000000000001, sürüm " + Guncelleyici.BuSurum + "): " + metin, File.ReadAllText(kayit));
+        }
+        finally { Hesap.Cikis(); }
+    }
+
+    // Güncelleme: sitedeki derleme bu exe'den farklıysa indirilir ve yalnız sha256'sı tutan dosya kabul edilir.
+    [Fact]
+    public void Guncelleme_FarkliDerlemeIndirilirAyniDerlemeIndirilmez()
+    {
+        string yayin = Path.Combine(Environment.GetEnvironmentVariable("QUARANIX_SITE_VERI"), "indir", "QuaraNix.exe");
+        string yeni = Application.ExecutablePath + ".yeni";
+        byte[] derleme = System.Text.Encoding.UTF8.GetBytes("yeni derleme " + Guid.NewGuid());
+        try
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(yayin));
+            File.WriteAllBytes(yayin, derleme);
+            // Önceden kalmış, hash'i tutmayan indirme kullanılmaz; yenisi iner.
+            File.WriteAllText(yeni, "yarım kalmış indirme");
+            Assert.True(Guncelleyici.Denetle());
+            Assert.Equal(yeni, Guncelleyici.Bekleyen);
+            Assert.Equal(derleme, File.ReadAllBytes(yeni));
+
+            // Aynı derleme: bir şey inmez.
+            File.Delete(yeni);
+            Guncelleyici.Bekleyen = null;
+            File.Copy(Application.ExecutablePath, yayin, true);
+            Assert.False(Guncelleyici.Denetle());
+            Assert.False(File.Exists(yeni));
+            Assert.Null(Guncelleyici.Bekleyen);
+        }
+        finally { File.Delete(yayin); File.Delete(yeni); Guncelleyici.Bekleyen = null; }
     }
 }
