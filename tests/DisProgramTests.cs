@@ -65,9 +65,8 @@ public class DisProgramTests
     public void DiscordEklentiVeSiteTemasi_AyaraYazilirTemaIner()
     {
         DateTime bas = DateTime.Now.AddSeconds(-1);
-        string hata, ayar = Path.Combine(VencordY.Klasor, "settings", "settings.json"), tema = "quaranix-mor_gece.theme.css";
-        Veri.SitedenYenile(out hata);
-        Veri.KatalogYukle();
+        string ayar = Path.Combine(VencordY.Klasor, "settings", "settings.json"), tema = "quaranix-mor_gece.theme.css";
+        KatalogTests.SitedenYukle();
         // Kur, Discord'u arkada açar; kapanınca değişiklikler hemen dosyaya yazılır.
         if (!VencordY.Kurulu) { Assert.Null(VencordY.Kur(_ => { })); SpinWait.SpinUntil(() => VencordY.DiscordAcik, 5000); }
         DiscordKapat(bas);

@@ -124,7 +124,7 @@ public class KatalogTests
     }
 
     // Sitenin kataloğu (site stand-in'i) önbelleğe alınıp okunur, program açılışta yaptığı gibi.
-    static void SitedenYukle()
+    internal static void SitedenYukle()
     {
         string hata;
         Veri.SitedenYenile(out hata);
