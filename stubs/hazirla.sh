@@ -6,4 +6,4 @@ cd "$(dirname "$0")/.."
 bash stubs/win32/derle.sh
 dotnet build src/QuaraNix.csproj
 dotnet build stubs/site/QuaraNixSite.csproj
-sh stubs/kur.sh "$@"
+sh stubs/kur.sh

@@ -2,15 +2,13 @@
 # Stand-in hazırlığı: QuaraNix'in dış programlarının (FiveM + GTA V, Discord, Steam / Wallpaper
 # Engine, node.exe) yerine geçenleri Mono'da programın baktığı yerlere serer. Ağ gerekmez.
 #   sh stubs/kur.sh                 eksik olanları koyar (iki kez çalıştırmak zararsız)
-#   sh stubs/kur.sh --sifirla       önce bu betiğin koyduklarını siler, sonra baştan koyar
-#   sh stubs/kur.sh KLASOR...       ayrıca KLASOR/nodejs/node.exe bağlantısı (ProgramFiles yolu)
 # Yerler: LOCALAPPDATA = ${XDG_DATA_HOME:-~/.local/share}, APPDATA = ${XDG_CONFIG_HOME:-~/.config},
 # kayıt defteri = ~/.mono/registry (Mono'nun dosya kayıt defteri).
 set -eu
 KUR_STUBS=$(cd "$(dirname "$0")" && pwd)
 export KUR_STUBS
-exec python3 - "$@" <<'PY'
-import hashlib, io, json, os, shutil, struct, subprocess, sys, zipfile, zlib
+exec python3 - <<'PY'
+import hashlib, io, json, os, shutil, struct, subprocess, zipfile, zlib
 
 STUBS = os.environ["KUR_STUBS"]
 EV = os.path.expanduser("~")
@@ -62,18 +60,6 @@ def agac(kaynak, hedef):
         for a in ler:
             k = os.path.join(d, a)
             dosya(os.path.join(hedef, os.path.relpath(k, kaynak)), lambda k=k: open(k, "rb").read())
-
-def sifirla():
-    for k in (FIVEM, GTA, DISCORD, STEAM):
-        if os.path.exists(os.path.join(k, IMLEC)):
-            shutil.rmtree(k)
-    for d, isaret in ((CFG, b"Stand-in"), (KAYIT, STEAM.encode())):
-        try:
-            with open(d, "rb") as f:
-                if isaret in f.read():
-                    os.remove(d)
-        except FileNotFoundError:
-            pass
 
 # ---- küçük ikili dosyalar ----
 
@@ -128,11 +114,6 @@ def xml_metin(s):
 
 # ---- serme ----
 
-argv = sys.argv[1:]
-if "--sifirla" in argv:
-    sifirla()
-    argv = [a for a in argv if a != "--sifirla"]
-
 if kok(FIVEM) and kok(GTA):
     dosya(os.path.join(FIVEM, "FiveM.exe"), sablon("fivem/FiveM.exe"), calisir=True)
     dosya(os.path.join(APP, "CitizenFX.ini"), sablon("fivem/FiveM.app/CitizenFX.ini").replace(b"@GTA@", GTA.encode()))
@@ -175,19 +156,4 @@ if kok(STEAM):
         f.write('<values>\n<value name="SteamPath"\ntype="string">%s</value>\n</values>\n' % xml_metin(STEAM))
 
 os.chmod(os.path.join(STUBS, "node", "node.exe"), 0o755)
-for k in argv:
-    bag = os.path.join(os.path.abspath(k), "nodejs", "node.exe")
-    os.makedirs(os.path.dirname(bag), exist_ok=True)
-    if os.path.lexists(bag):
-        os.remove(bag)
-    os.symlink(os.path.join(STUBS, "node", "node.exe"), bag)
-
-print("FiveM         " + os.path.join(FIVEM, "FiveM.exe") + " + " + APP)
-print("GTA V         " + GTA + "  (CitizenFX.ini IVPath)")
-print("fivem.cfg     " + CFG)
-print("Discord       " + DISCORD)
-print("Steam         " + STEAM + "  (SteamPath: " + KAYIT + ")")
-print("node.exe      " + os.path.join(STUBS, "node", "node.exe"))
-print("QuaraNix'i şu ortamla çalıştır (Kurulum.NodeYolu PATH'i ';' ile böler):")
-print('  export PATH="$PATH:;' + os.path.join(STUBS, "node") + '"')
 PY

@@ -21,7 +21,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
@@ -446,7 +445,7 @@ static class Site
 
     // ---------------- resimler ----------------
 
-    // Kataloğun andığı ama olmayan .png resimleri çizer; video karelerini yan yana dizer
+    // Kataloğun andığı ama olmayan .png resimleri düz renk çizer; video karelerini yan yana dizer
     static void ResimleriCiz(object o)
     {
         var d = o as Dictionary<string, object>;
@@ -464,25 +463,12 @@ static class Site
     {
         int gen = video != null ? Convert.ToInt32(video["kare_gen"]) : 128, yuk = video != null ? Convert.ToInt32(video["kare_yuk"]) : 72;
         int kare = video != null ? Convert.ToInt32(video["kare_sayisi"]) : 1;
-        int ton = Math.Abs(Path.GetFileNameWithoutExtension(yol).GetHashCode()) % 360;
         Directory.CreateDirectory(Path.GetDirectoryName(yol));
         using (var b = new Bitmap(gen * kare, yuk))
         using (var g = Graphics.FromImage(b)) {
-            for (int i = 0; i < kare; i++) {
-                var alan = new Rectangle(i * gen, 0, gen, yuk);
-                using (var f = new LinearGradientBrush(alan, Renk(ton), Renk(ton + 60), 30f)) g.FillRectangle(f, alan);
-                using (var f = new SolidBrush(Color.FromArgb(200, Color.White)))
-                    g.FillEllipse(f, alan.X + (gen - yuk / 3) * i / Math.Max(1, kare - 1), yuk / 3, yuk / 3, yuk / 3);
-            }
+            g.Clear(Color.Gray);
             b.Save(yol, ImageFormat.Png);
         }
-    }
-
-    static Color Renk(int ton)
-    {
-        double h = (ton % 360) / 60.0, x = 1 - Math.Abs(h % 2 - 1);
-        double[] r = h < 1 ? new[] { 1, x, 0 } : h < 2 ? new[] { x, 1, 0 } : h < 3 ? new[] { 0, 1, x } : h < 4 ? new[] { 0, x, 1 } : h < 5 ? new[] { x, 0, 1 } : new[] { 1, 0, x };
-        return Color.FromArgb((int)(40 + r[0] * 180), (int)(40 + r[1] * 180), (int)(40 + r[2] * 180));
     }
 
     // ---------------- yardımcılar ----------------
