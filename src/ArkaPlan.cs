@@ -115,19 +115,12 @@ internal class ArkaPlan
     public static bool Destekli(string s) => Desteklenen.Contains(Uzanti(s));
 
     /// <summary>
-    /// The scene's main picture (decoded once and cached by WeSahne), else its preview image, else
-    /// null. Slow on first use.
+    /// The scene's main picture (decoded once and cached by WeSahne), else the preview that
+    /// project.json names, else null. Slow on first use.
     /// </summary>
     public static string SahnePosteri(string klasor)
     {
-        try { return WeSahne.AnaGorsel(klasor); } catch { }
-        try
-        {
-            foreach (var ad in new[] { "preview.jpg", "preview.png", "preview.gif" })
-                if (File.Exists(Path.Combine(klasor, ad))) return Path.Combine(klasor, ad);
-        }
-        catch { }
-        return null;
+        try { return WeSahne.AnaGorsel(klasor); } catch { return null; }
     }
 
     /// <summary>The 11-character id from a watch, youtu.be, shorts, embed or live link, or a bare id; otherwise null.</summary>

@@ -81,11 +81,6 @@ class ImlecIzi
         if (Ayar.Rgb && k > 0) return ImlecAyar.Gokkusagi(sn * 90 - (1 - taze) * 200 + k * 30);
         return renkler[k];
     }
-    static Color A(Color c, double alfa) { return Color.FromArgb(Math.Max(0, Math.Min(255, (int)alfa)), c); }
-    static Color Ara(Color a, Color b, float t)
-    {
-        return Color.FromArgb((int)(a.R + (b.R - a.R) * t), (int)(a.G + (b.G - a.G) * t), (int)(a.B + (b.B - a.B) * t));
-    }
 
     static void Cizgi(Graphics g, Color c, float kalin, PointF a, PointF b)
     {
@@ -109,22 +104,22 @@ class ImlecIzi
             switch (Ayar.Stil)
             {
                 case "kurdele":
-                    Cizgi(g, A(Ara(Renk(3, taze, sn), Renk(1, taze, sn), taze), 210 * taze), 1.5f + 4 * taze, a, b);
+                    Cizgi(g, R.Saydam(R.Karistir(Renk(3, taze, sn), Renk(1, taze, sn), taze), (int)(210 * taze)), 1.5f + 4 * taze, a, b);
                     break;
                 case "ipek":
-                    Cizgi(g, A(Ara(Renk(2, taze, sn), Renk(0, taze, sn), taze), 230 * taze), 1, a, b);
+                    Cizgi(g, R.Saydam(R.Karistir(Renk(2, taze, sn), Renk(0, taze, sn), taze), (int)(230 * taze)), 1, a, b);
                     break;
                 case "neon":
                     // Hale hafifçe titrer; çekirdek beyazdır.
-                    Cizgi(g, A(Renk(1, taze, sn), (70 + 35 * Math.Sin(sn * 31 + i)) * taze), 6 + 8 * taze, a, b);
-                    Cizgi(g, A(Color.White, 255 * taze), 1.5f + 2 * taze, a, b);
+                    Cizgi(g, R.Saydam(Renk(1, taze, sn), (int)((70 + 35 * Math.Sin(sn * 31 + i)) * taze)), 6 + 8 * taze, a, b);
+                    Cizgi(g, R.Saydam(Color.White, (int)(255 * taze)), 1.5f + 2 * taze, a, b);
                     break;
                 case "kivilcim":
-                    Cizgi(g, A(Renk(1, taze, sn), 150 * taze), 1 + 2 * taze, a, b);
+                    Cizgi(g, R.Saydam(Renk(1, taze, sn), (int)(150 * taze)), 1 + 2 * taze, a, b);
                     break;
                 default: // yıldız: parlayan, uca doğru kalınlaşan
-                    Cizgi(g, A(Renk(1, taze, sn), 45 * taze), 2 + 14 * taze, a, b);
-                    Cizgi(g, A(Ara(Renk(1, taze, sn), Renk(0, taze, sn), taze), 255 * taze), 1 + 5 * taze, a, b);
+                    Cizgi(g, R.Saydam(Renk(1, taze, sn), (int)(45 * taze)), 2 + 14 * taze, a, b);
+                    Cizgi(g, R.Saydam(R.Karistir(Renk(1, taze, sn), Renk(0, taze, sn), taze), (int)(255 * taze)), 1 + 5 * taze, a, b);
                     break;
             }
         }
@@ -132,7 +127,7 @@ class ImlecIzi
         {
             PointF u = Kay(noktalar[noktalar.Count - 1].P, dx, dy);
             float taze = (float)Math.Max(0, 1 - (sn - noktalar[noktalar.Count - 1].T) / Ayar.Uzunluk);
-            using (var f = new SolidBrush(A(Renk(0, 1, sn), 255 * taze))) g.FillEllipse(f, u.X - 3.5f, u.Y - 3.5f, 7, 7);
+            using (var f = new SolidBrush(R.Saydam(Renk(0, 1, sn), (int)(255 * taze)))) g.FillEllipse(f, u.X - 3.5f, u.Y - 3.5f, 7, 7);
         }
         foreach (var p in parcalar) ParcaCiz(g, p, sn, dx, dy);
         g.SmoothingMode = eski;
@@ -150,14 +145,14 @@ class ImlecIzi
         if (Kivilcim)
         {
             float r = p.Boy * (.4f + .6f * taze);
-            using (var f = new SolidBrush(A(c, 60 * taze))) g.FillEllipse(f, m.X - r * 2.5f, m.Y - r * 2.5f, r * 5, r * 5);
-            using (var f = new SolidBrush(A(Color.White, 240 * taze))) g.FillEllipse(f, m.X - r, m.Y - r, r * 2, r * 2);
+            using (var f = new SolidBrush(R.Saydam(c, (int)(60 * taze)))) g.FillEllipse(f, m.X - r * 2.5f, m.Y - r * 2.5f, r * 5, r * 5);
+            using (var f = new SolidBrush(R.Saydam(Color.White, (int)(240 * taze)))) g.FillEllipse(f, m.X - r, m.Y - r, r * 2, r * 2);
             return;
         }
         float aci = p.Aci + p.Don * yas, boy = p.Boy * (.6f + .4f * taze);
         var uc = new PointF[3];
         for (int k = 0; k < 3; k++)
             uc[k] = new PointF(m.X + (float)Math.Cos(aci + k * 2.0944) * boy, m.Y + (float)Math.Sin(aci + k * 2.0944) * boy);
-        using (var f = new SolidBrush(A(c, 210 * taze))) g.FillPolygon(f, uc);
+        using (var f = new SolidBrush(R.Saydam(c, (int)(210 * taze)))) g.FillPolygon(f, uc);
     }
 }

@@ -18,7 +18,6 @@ static class MedyaOnbellek
     static readonly object kilit = new object();
     static readonly Dictionary<string, Image> hazir = new Dictionary<string, Image>();
     static readonly Dictionary<string, List<Control>> bekleyen = new Dictionary<string, List<Control>>();
-    static readonly Dictionary<string, DateTime> olmadi = new Dictionary<string, DateTime>();
 
     static string Klasor { get { return Path.Combine(Yol.Onbellek, "medya"); } }
 
@@ -41,9 +40,6 @@ static class MedyaOnbellek
             if (hazir.TryGetValue(anahtar, out i)) return i;
             List<Control> l;
             if (bekleyen.TryGetValue(anahtar, out l)) { if (!l.Contains(sahip)) l.Add(sahip); return null; }
-            // Olmayan bir resim her boyamada yeniden istenmesin; yarım dakika sonra tekrar denenir.
-            DateTime z;
-            if (olmadi.TryGetValue(anahtar, out z) && (DateTime.UtcNow - z).TotalSeconds < 30) return null;
             bekleyen[anahtar] = new List<Control> { sahip };
         }
         ThreadPool.QueueUserWorkItem(_ => Yukle(anahtar, adres, sha ?? ""));
@@ -82,7 +78,6 @@ static class MedyaOnbellek
         lock (kilit)
         {
             if (resim != null) hazir[anahtar] = resim;
-            else olmadi[anahtar] = DateTime.UtcNow;
             bekleyen.TryGetValue(anahtar, out sahipler);
             bekleyen.Remove(anahtar);
         }

@@ -24,7 +24,6 @@ static class OBSMotoru
     static string KlipKlasoru { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos), "QuaraNix"); } }
 
     static readonly object kilit = new object();
-    static readonly JavaScriptSerializer js = new JavaScriptSerializer();
     static OBSBaglanti baglanti;
     static string durum = "OBS'ye bağlanılıyor…", islem = "";
     static bool replayAktif, bizBaslattik, obsAcildi;
@@ -89,7 +88,7 @@ static class OBSMotoru
 
     static Dictionary<string, object> WsOku()
     {
-        try { if (File.Exists(WsDosya)) return js.DeserializeObject(File.ReadAllText(WsDosya)) as Dictionary<string, object> ?? new Dictionary<string, object>(); }
+        try { if (File.Exists(WsDosya)) return Veri.Json(File.ReadAllText(WsDosya)) ?? new Dictionary<string, object>(); }
         catch { }
         return new Dictionary<string, object>();
     }
@@ -143,7 +142,7 @@ static class OBSMotoru
             ws["server_enabled"] = true;
             ws["server_port"] = port;
             Directory.CreateDirectory(Path.GetDirectoryName(WsDosya));
-            File.WriteAllText(WsDosya + ".yeni", js.Serialize(ws), new UTF8Encoding(false));
+            File.WriteAllText(WsDosya + ".yeni", new JavaScriptSerializer().Serialize(ws), new UTF8Encoding(false));
             if (File.Exists(WsDosya)) File.Delete(WsDosya);
             File.Move(WsDosya + ".yeni", WsDosya);
         }
@@ -390,7 +389,7 @@ static class OBSMotoru
             case "/eylem": cevap = new Dictionary<string, object> { { "hata", Eylem(q["tip"], q) } }; break;
             default: r.StatusCode = 404; cevap = new Dictionary<string, object>(); break;
         }
-        var b = Encoding.UTF8.GetBytes(js.Serialize(cevap));
+        var b = Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(cevap));
         r.ContentType = "application/json; charset=utf-8";
         r.ContentLength64 = b.Length;
         r.OutputStream.Write(b, 0, b.Length);

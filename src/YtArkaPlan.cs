@@ -12,39 +12,30 @@ internal static class YtArkaPlan
 {
     public static string Klasor => Path.Combine(VencordY.Kok, "youtube");
 
-    // Hazırlanan kimlikler ve son başarısız deneme; başarısız olan 10 dakika beklenir.
+    // Hazırlanan kimlikler.
     static readonly HashSet<string> hazirlanan = new HashSet<string>();
-    static readonly Dictionary<string, DateTime> olmadi = new Dictionary<string, DateTime>();
 
-    static bool Gecerli(string id) => Regex.IsMatch(id ?? "", @"^[\w-]{11}$");
-
-    /// <summary>The cover in Klasor, downloaded once (the largest YouTube has); null when it can't be had.</summary>
+    /// <summary>The cover in Klasor, downloaded once; null when it can't be had.</summary>
     public static string KapakAl(string id)
     {
-        if (!Gecerli(id)) return null;
+        if (!YtIndirici.Gecerli(id)) return null;
         string yol = Path.Combine(Klasor, id + ".jpg");
         if (File.Exists(yol) && new FileInfo(yol).Length > 0) return yol;
-        foreach (var ad in new[] { "maxresdefault", "hqdefault" })
+        try
         {
-            try
-            {
-                byte[] veri;
-                using (var wc = new WebClient()) veri = wc.DownloadData("https://i.ytimg.com/vi/" + id + "/" + ad + ".jpg");
-                Directory.CreateDirectory(Klasor);
-                // Thread id in the temporary name: two callers may fetch the same cover at once.
-                string gecici = yol + "." + Thread.CurrentThread.ManagedThreadId + ".yeni";
-                File.WriteAllBytes(gecici, veri);
-                if (File.Exists(yol)) File.Delete(gecici); else File.Move(gecici, yol);
-                return yol;
-            }
-            catch { }
+            byte[] veri;
+            using (var wc = new WebClient()) veri = wc.DownloadData("https://i.ytimg.com/vi/" + id + "/hqdefault.jpg");
+            Directory.CreateDirectory(Klasor);
+            File.WriteAllBytes(yol + ".yeni", veri);
+            if (File.Exists(yol)) File.Delete(yol + ".yeni"); else File.Move(yol + ".yeni", yol);
+            return yol;
         }
-        return null;
+        catch { return null; }
     }
 
     public static string HazirDosya(string id)
     {
-        if (!Gecerli(id)) return null;
+        if (!YtIndirici.Gecerli(id)) return null;
         string yol = Path.Combine(Klasor, id + ".mp4");
         return File.Exists(yol) ? yol : null;
     }
@@ -59,9 +50,9 @@ internal static class YtArkaPlan
     {
         var ar = ArkaPlan.Oku();
         var duvar = DuvarAyar.Oku();
-        var bekleyen = duvar.Ekranlar.Where(e => e.Kaynak == "youtube" && Gecerli(e.Youtube) && !e.Video).ToList();
+        var bekleyen = duvar.Ekranlar.Where(e => e.Kaynak == "youtube" && YtIndirici.Gecerli(e.Youtube) && !e.Video).ToList();
         var idler = bekleyen.Select(e => e.Youtube).ToList();
-        if (ar.Tur == "youtube" && Gecerli(ar.Youtube)) idler.Add(ar.Youtube);
+        if (ar.Tur == "youtube" && YtIndirici.Gecerli(ar.Youtube)) idler.Add(ar.Youtube);
         foreach (var id in idler.Distinct())
             if (HazirDosya(id) == null) Hazirla(id);
 
@@ -90,9 +81,7 @@ internal static class YtArkaPlan
     {
         lock (hazirlanan)
         {
-            DateTime son;
-            if (hazirlanan.Contains(id) || olmadi.TryGetValue(id, out son) && (DateTime.UtcNow - son).TotalMinutes < 10) return;
-            hazirlanan.Add(id);
+            if (!hazirlanan.Add(id)) return;
         }
         ThreadPool.QueueUserWorkItem(_ =>
         {
@@ -105,11 +94,7 @@ internal static class YtArkaPlan
                 oldu = true;
             }
             catch { }
-            lock (hazirlanan)
-            {
-                hazirlanan.Remove(id);
-                if (oldu) olmadi.Remove(id); else olmadi[id] = DateTime.UtcNow;
-            }
+            lock (hazirlanan) hazirlanan.Remove(id);
             // Swaps the finished clip in without waiting for the next tick.
             if (oldu) try { Denetle(); } catch { }
         });

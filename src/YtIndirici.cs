@@ -35,7 +35,7 @@ internal static class YtIndirici
 
     public static string Klasor => Path.Combine(VencordY.Kok, "indirilenler");
 
-    static bool Gecerli(string id) => Regex.IsMatch(id ?? "", @"^[\w-]{11}$");
+    internal static bool Gecerli(string id) => Regex.IsMatch(id ?? "", @"^[\w-]{11}$");
 
     /// <summary>Finished downloads, newest first. Unfinished (.yeni) files are not videos and are skipped.</summary>
     public static List<Kayit> Liste()
