@@ -1325,31 +1325,8 @@ internal static class PackMotoru {
     get { return Path.Combine(Klasor, "tarama.json"); }
   }
 
-  private static DateTime resmiZaman = DateTime.MinValue;
-  private static Dictionary<string, Tuple<long, string>> resmi
-    = new Dictionary<string, Tuple<long, string>>(
-      StringComparer.OrdinalIgnoreCase);
-
   private static Dictionary<string, Tuple<long, string>> Resmi() {
-    string dosya = Path.Combine(Yol.FiveMApp, "content_index.xml");
-    DateTime z = File.Exists(dosya)
-      ? File.GetLastWriteTimeUtc(dosya) : DateTime.MinValue;
-    // İndeks değişmediyse yeniden okunmaz
-    if (z == resmiZaman) return resmi;
-    resmiZaman = z;
-    var sonuc = new Dictionary<string, Tuple<long, string>>(
-      StringComparer.OrdinalIgnoreCase);
-    try {
-      // Index names use backslashes. They are stored with '/', case-insensitive, to match the
-      // paths used here.
-      foreach (Match m in Regex.Matches(File.ReadAllText(dosya),
-        @"<ContentFile Name=""([^""]+)"" Size=""(\d+)"" "
-          + @"SHA1Hash=""([0-9A-Fa-f]+)"""))
-        sonuc[m.Groups[1].Value.Replace('\\', '/')]
-          = Tuple.Create(long.Parse(m.Groups[2].Value),
-            m.Groups[3].Value.ToLowerInvariant());
-    } catch { }
-    return resmi = sonuc;
+    return PackCekirdek.Bilgi.Resmi(Yol.FiveMApp);
   }
 
   private static string Sha1(string yol) {

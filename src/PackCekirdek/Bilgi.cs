@@ -59,15 +59,17 @@ namespace PackCekirdek
         static DateTime resmiZaman;
         static Dictionary<string, Tuple<long, string>> resmi = new Dictionary<string, Tuple<long, string>>(StringComparer.OrdinalIgnoreCase);
 
+        public static Dictionary<string, Tuple<long, string>> Resmi() { return Resmi(Ayar.FiveMApp); }
+
         /// <summary>
-        /// FiveM's own files from FiveM.app\content_index.xml: "citizen/common/data/x.xml" → (size,
-        /// SHA-1), ignoring case. Read again only when the index or the folder changes; a missing
-        /// or unreadable index gives an empty list.
+        /// FiveM's own files from the FiveM.app's content_index.xml: "citizen/common/data/x.xml" →
+        /// (size, SHA-1), ignoring case. Read again only when the index or the folder changes; a
+        /// missing or unreadable index gives an empty list.
         /// </summary>
-        public static Dictionary<string, Tuple<long, string>> Resmi()
+        public static Dictionary<string, Tuple<long, string>> Resmi(string app)
         {
             string dosya;
-            try { dosya = Path.Combine(Ayar.FiveMApp, "content_index.xml"); } catch { dosya = ""; }
+            try { dosya = Path.Combine(app, "content_index.xml"); } catch { dosya = ""; }
             DateTime z = File.Exists(dosya) ? File.GetLastWriteTimeUtc(dosya) : DateTime.MinValue;
             if (dosya == resmiDosya && z == resmiZaman) return resmi;
             var sonuc = new Dictionary<string, Tuple<long, string>>(StringComparer.OrdinalIgnoreCase);
