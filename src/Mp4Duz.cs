@@ -11,7 +11,7 @@ using System.Text;
 /// </summary>
 static class Mp4Duz
 {
-    private class Kutu { public string Tur; public long Bas, Boy; public int Ust; }
+    internal class Kutu { public string Tur; public long Bas, Boy; public int Ust; }
 
     private static uint U32(byte[] b, int k) { return ((uint)b[k] << 24) | ((uint)b[k + 1] << 16) | ((uint)b[k + 2] << 8) | (uint)b[k + 3]; }
     private static ulong U64(byte[] b, int k) { return ((ulong)U32(b, k) << 32) | U32(b, k + 4); }
@@ -38,7 +38,7 @@ static class Mp4Duz
         return l;
     }
 
-    private static List<Kutu> UstKutular(FileStream f)
+    internal static List<Kutu> UstKutular(FileStream f)
     {
         var l = new List<Kutu>();
         var b = new byte[16];

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -180,21 +179,9 @@ internal static class YtIndirici
     {
         using (var f = new FileStream(yol, FileMode.Open, FileAccess.ReadWrite))
         {
-            var b = new byte[16];
-            long k = 0, son = 0;
-            while (k + 8 <= f.Length)
-            {
-                f.Position = k;
-                int n = f.Read(b, 0, 16);
-                long boy = ((long)b[0] << 24) | ((long)b[1] << 16) | ((long)b[2] << 8) | b[3];
-                // 1: the real size is the 64-bit value that follows.
-                if (boy == 1 && n == 16) { boy = 0; for (int i = 8; i < 16; i++) boy = (boy << 8) | b[i]; }
-                if (boy < 8 || k + boy > f.Length) break;
-                k += boy;
-                if (Encoding.ASCII.GetString(b, 4, 4) == "mdat") son = k;
-            }
-            if (son == 0) throw new InvalidDataException("Videonun başı inemedi.");
-            f.SetLength(son);
+            var mdat = Mp4Duz.UstKutular(f).LastOrDefault(k => k.Tur == "mdat");
+            if (mdat == null) throw new InvalidDataException("Videonun başı inemedi.");
+            f.SetLength(mdat.Bas + mdat.Boy);
         }
     }
 }
