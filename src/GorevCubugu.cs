@@ -127,11 +127,12 @@ class GorevCubugu
             if (!ilk) return; // zaten bir yardımcı çalışıyor
             DateTime zaman = DateTime.MinValue;
             GorevCubugu g = null;
+            bool calisir = SaydamlikCalisir;
             while (true)
             {
                 DateTime z = File.Exists(Dosya) ? File.GetLastWriteTimeUtc(Dosya) : DateTime.MinValue;
                 if (g == null || z != zaman) { zaman = z; g = Oku(); }
-                if (g.Gorunum == "normal" || !SaydamlikCalisir) { Accent(0, 0); return; }
+                if (g.Gorunum == "normal" || !calisir) { Accent(0, 0); return; }
                 // Saydam: renksiz gradyan; buzlu cam: arkası bulanık. Resim, Windows 11'in çubuğunu
                 // Explorer'ın içinden çizen motorun işidir; burada çubuk saydam kalır.
                 if (g.Gorunum == "bulanik") Accent(3, 0); else Accent(2, 2);

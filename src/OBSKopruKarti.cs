@@ -7,6 +7,8 @@ using System.Windows.Forms;
 class OBSKopruKarti : Blok
 {
     readonly Dugme yukle, kur, onar, kaldir;
+    // Yerlestir okur; OnPaint yalnız çizer (düğmelerin her karesinde yeniden boyanır).
+    bool obsVar, kurulu, acik;
     public Action Yukle, Kur, Kaldir;
 
     public OBSKopruKarti()
@@ -28,9 +30,11 @@ class OBSKopruKarti : Blok
     public override int Yerlestir(int g)
     {
         // OBS yoksa yükle; varsa ve köprü kurulu değilse kur; kuruluysa onar ve kaldır.
-        bool var = OBSMotoru.OBSYolu() != null, kurulu = var && OBSKopru.Kurulu;
-        yukle.Visible = !var;
-        kur.Visible = var && !kurulu;
+        obsVar = OBSMotoru.OBSYolu() != null;
+        kurulu = obsVar && OBSKopru.Kurulu;
+        acik = kurulu && OBSMotoru.OBSAcik();
+        yukle.Visible = !obsVar;
+        kur.Visible = obsVar && !kurulu;
         onar.Visible = kaldir.Visible = kurulu;
 
         int x = 24;
@@ -55,9 +59,9 @@ class OBSKopruKarti : Blok
 
         string durum;
         Color renk;
-        if (OBSMotoru.OBSYolu() == null) { durum = "OBS Studio bulunamadı"; renk = R.Kirmizi; }
-        else if (!OBSKopru.Kurulu) { durum = "Kurulu değil"; renk = R.Sari; }
-        else { durum = OBSMotoru.OBSAcik() ? "Kurulu · OBS açık" : "Kurulu · OBS kapalı"; renk = R.Yesil; }
+        if (!obsVar) { durum = "OBS Studio bulunamadı"; renk = R.Kirmizi; }
+        else if (!kurulu) { durum = "Kurulu değil"; renk = R.Sari; }
+        else { durum = acik ? "Kurulu · OBS açık" : "Kurulu · OBS kapalı"; renk = R.Yesil; }
         using (SolidBrush f = new SolidBrush(renk))
         { a.SmoothingMode = SmoothingMode.AntiAlias; a.FillEllipse(f, 24, 61, 9, 9); }
         R.Yaz(a, durum, R.Y(10.5f, true), new Rectangle(42, 56, Width - 66, 22),

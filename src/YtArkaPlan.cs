@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 // Arka plan olarak seçilen YouTube videoları: kapak resmi ve arkada hazırlanan klip (<kimlik>.jpg, <kimlik>.mp4).
