@@ -9,10 +9,8 @@ public class ArkaPlanTests
     [Fact]
     public void YazOku_CamVeGecmisKorunur()
     {
-        string yol = ArkaPlan.Yolu, yedek = yol + ".test-yedek";
-        bool vardi = File.Exists(yol);
-        if (vardi) File.Copy(yol, yedek, true);
-        try
+        string yol = ArkaPlan.Yolu;
+        KatalogTests.Dosyayla(yol, () =>
         {
             var a = new ArkaPlan { Tur = "dosya", Dosya = @"C:\resim\a.png", Kaynak = "yerel", Ad = "a.png" };
             a.GecmiseEkle();
@@ -37,12 +35,7 @@ public class ArkaPlanTests
             Assert.Equal("", c.Tur);
             Assert.True(c.CamAcik);
             Assert.Equal(0.38, c.CamSaydam);
-        }
-        finally
-        {
-            if (vardi) { File.Copy(yedek, yol, true); File.Delete(yedek); }
-            else File.Delete(yol);
-        }
+        });
     }
 
     [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 public class KatalogTests
 {
     // Gerçek Cf altındaki bir dosyayı test süresince değiştirir, sonra eski hâline koyar.
-    static void Dosyayla(string yol, Action is_)
+    internal static void Dosyayla(string yol, Action is_)
     {
         byte[] eski = File.Exists(yol) ? File.ReadAllBytes(yol) : null;
         try { is_(); }

@@ -39,21 +39,23 @@ public class SiteTests
     [Fact]
     public void ErkenErisimListesindeOlmayanHesap_OturumuDusurulurVeGiremez()
     {
-        string eski = File.ReadAllText(SiteAyarlari);
         try
         {
-            GirisYap();
-            File.WriteAllText(SiteAyarlari, eski.Replace("\"erken_erisim\": [\"100000000000000001\"]", "\"erken_erisim\": []"));
-            // Sayfa değişince katalog oturumla yenilenir; geçmeyen oturuma 401 (AnaPencere perdeyi açar)
-            string hata;
-            Veri.SitedenYenile(out hata);
-            Assert.Contains("(401)", hata);
-            Assert.Equal(401, Hesap.Dogrula());
-            Assert.False(Hesap.Girisli);
-            Assert.Equal(Hesap.ErkenErisimMesaji, Hesap.Giris(m => { }));
-            Assert.False(Hesap.Girisli);
+            KatalogTests.Dosyayla(SiteAyarlari, () =>
+            {
+                GirisYap();
+                File.WriteAllText(SiteAyarlari, File.ReadAllText(SiteAyarlari).Replace("\"erken_erisim\": [\"100000000000000001\"]", "\"erken_erisim\": []"));
+                // Sayfa değişince katalog oturumla yenilenir; geçmeyen oturuma 401 (AnaPencere perdeyi açar)
+                string hata;
+                Veri.SitedenYenile(out hata);
+                Assert.Contains("(401)", hata);
+                Assert.Equal(401, Hesap.Dogrula());
+                Assert.False(Hesap.Girisli);
+                Assert.Equal(Hesap.ErkenErisimMesaji, Hesap.Giris(m => { }));
+                Assert.False(Hesap.Girisli);
+            });
         }
-        finally { File.WriteAllText(SiteAyarlari, eski); Hesap.Cikis(); }
+        finally { Hesap.Cikis(); }
     }
 
     [Fact]
@@ -81,25 +83,22 @@ public class SiteTests
     {
         // Önbellekteki katalog ve pack listesi test boyunca kenara alınır, sonra geri konur.
         Directory.CreateDirectory(Yol.Onbellek);
-        string[] dosyalar = { Path.Combine(Yol.Onbellek, "katalog.json"), Path.Combine(Yol.Onbellek, "packler.json") };
-        byte[][] eski = dosyalar.Select(d => File.Exists(d) ? File.ReadAllBytes(d) : null).ToArray();
+        string katalog = Path.Combine(Yol.Onbellek, "katalog.json"), packler = Path.Combine(Yol.Onbellek, "packler.json");
         try
         {
-            foreach (string d in dosyalar) File.Delete(d);
-            string hata;
-            Assert.True(Veri.SitedenYenile(out hata));
-            Assert.Null(hata);
-            Veri.KatalogYukle();
-            Assert.Contains(Veri.Eklentiler, o => o.Id == "fps_sayaci");
-            Assert.Contains(Veri.Temalar, o => o.Id == "gece_mavisi");
-            Assert.False(Veri.SitedenYenile(out hata));   // değişmeyen katalog yeniden yazılmaz
+            KatalogTests.Dosyayla(katalog, () => KatalogTests.Dosyayla(packler, () =>
+            {
+                File.Delete(katalog); File.Delete(packler);
+                string hata;
+                Assert.True(Veri.SitedenYenile(out hata));
+                Assert.Null(hata);
+                Veri.KatalogYukle();
+                Assert.Contains(Veri.Eklentiler, o => o.Id == "fps_sayaci");
+                Assert.Contains(Veri.Temalar, o => o.Id == "gece_mavisi");
+                Assert.False(Veri.SitedenYenile(out hata));   // değişmeyen katalog yeniden yazılmaz
+            }));
         }
-        finally
-        {
-            for (int i = 0; i < dosyalar.Length; i++)
-                if (eski[i] != null) File.WriteAllBytes(dosyalar[i], eski[i]); else File.Delete(dosyalar[i]);
-            Veri.KatalogYukle();
-        }
+        finally { Veri.KatalogYukle(); }
     }
 
     // "Bize yaz": GeriBildirimPenceresi'nin Gönder'i siteye gider; pencerenin alt sınırı altındaki metin gitmez.
