@@ -155,5 +155,4 @@ if kok(STEAM):
     with open(KAYIT, "w") as f:
         f.write('<values>\n<value name="SteamPath"\ntype="string">%s</value>\n</values>\n' % xml_metin(STEAM))
 
-os.chmod(os.path.join(STUBS, "node", "node.exe"), 0o755)
 PY

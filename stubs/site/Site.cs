@@ -283,11 +283,12 @@ static class Site
         if (sm.Success) fivem["surum"] = sm.Groups[1].Value;
         var packler = Packler(k);
         fivem["packler"] = packler;
+        bool yeniden = YenidenGirisGerek(hesap);
         foreach (var y in Yapimcilar(k)) {
             y["pack"] = packler.Count(p => S(p, "yapimci") == S(y, "id"));
             if (S(y, "sunucu") == "") continue;
             y["uye"] = Uye(hesap, S(y, "id"));
-            y["yenidenGiris"] = YenidenGirisGerek(hesap);
+            y["yenidenGiris"] = yeniden;
         }
         Ozetle(k);
         return k;
