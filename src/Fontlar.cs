@@ -140,8 +140,9 @@ internal static class YaziTemasi {
         string aile, on = FontOnEki(font, out aile);
         if (aile == "") font = "";
         // When both fonts are the same, the prefixes match and the prefix is written only once.
-        // Two empty prefixes also stay "".
-        if (on != mesajOn) on = on + mesajOn; // aynı önek iki kez yazılmasın
+        // Two empty prefixes also stay "". An @import must come before any @font-face rule, so a
+        // message font's @import goes first.
+        if (on != mesajOn) on = mesajOn.StartsWith("@import") ? mesajOn + on : on + mesajOn; // aynı önek iki kez yazılmasın
         Font = font; Renk = renk;
         System.IO.Directory.CreateDirectory(Yol.Cf);
         // Settings are saved even when every value has been normalised to "".

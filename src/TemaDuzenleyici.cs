@@ -435,8 +435,8 @@ class TemaDuzenleyici : Panel
         {
             var h = ArkaPlan.Oku();
             foreach (var f in bekleyen) f(h);
-            bekleyen.Clear();
-            try { h.Yaz(); } catch { }
+            // Queued edits are kept, and no success is shown, until they are written.
+            try { h.Yaz(); bekleyen.Clear(); } catch (Exception x) { bildir = false; Diyalog.Bilgi(this, "Kaydedilemedi", x.Message); }
         }
         CssYaz();
         try { VencordY.SayfayaGit("/channels/@me"); } catch { }
@@ -660,6 +660,7 @@ class TemaDuzenleyici : Panel
                 // The current font is shown in bold.
                 if (oo.Id == "dcf:" + secili) (isim as ToolStripItem).Font = R.Y(10, true);
             }
+            m.Closed += (a, x) => BeginInvoke(new Action(m.Dispose));
             m.Show(dugme, new Point(0, dugme.Height));
         };
         return new DugmeSatiri(new[] { dugme });

@@ -294,6 +294,9 @@ static class VencordY
         // Request numbers always increase and are never below the current Unix milliseconds, so
         // they keep rising across runs. SonucOku accepts only the result for the latest number.
         istekNo = Math.Max(istekNo + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        // A new request replaces one the bridge has not read yet, so it carries every live toggle
+        // still waiting for its answer.
+        foreach (KeyValuePair<string, bool> b in canliEklenti) eklentiler[b.Key] = b.Value;
         Dictionary<string, object> istek = new Dictionary<string, object> { { "no", istekNo }, { "eklentiler", eklentiler } };
         if (temalar != null) istek["temalar"] = temalar;
         Directory.CreateDirectory(Kok);

@@ -83,6 +83,30 @@ public class DisProgramTests
         finally { Veri.Degistir("dc:BetterFolders", false); Veri.Degistir("dcs:mor_gece", false); }
     }
 
+    // Fontlar: bilgisayardaki font ana font, sitedeki web fontu mesaj fontu; CSS @import'u yalnız en başta tanır.
+    [Fact]
+    public void YaziFontu_YerelVeWebFontuTemaDosyasinaYazilir()
+    {
+        KatalogTests.SitedenYukle();
+        string ttf = Path.Combine(Path.GetTempPath(), "Deneme Font.ttf"), ad = null;
+        File.WriteAllBytes(ttf, new byte[] { 0, 1, 0, 0 });
+        try
+        {
+            ad = YaziTemasi.YerelFontEkle(ttf);
+            YaziTemasi.Ayarla("yerel:" + ad, "", "inter");
+            string css = File.ReadAllText(Path.Combine(VencordY.TemaKlasoru, YaziTemasi.Dosya));
+            Assert.StartsWith("@import url(\"https://fonts.googleapis.com/css2?family=Inter", css);
+            Assert.Contains("@font-face { font-family: \"CF Yerel Deneme Font\"", css);
+            Assert.True(VencordY.TemaAcik(YaziTemasi.Dosya));
+        }
+        finally
+        {
+            YaziTemasi.Ayarla("", "", "");
+            File.Delete(ttf);
+            if (ad != null) File.Delete(Path.Combine(Yol.Cf, "fontlar", ad));
+        }
+    }
+
     // QuaranixF: Kur siteden paketi Cf'ye serer (Mono'da WScript.Shell COM'u yok: kısayol adımında durur); Kaldır siler.
     [Fact]
     public void QuaranixF_KurPaketiSererKaldirSiler()
