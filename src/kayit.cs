@@ -76,6 +76,8 @@ class KayitEkrani : Form
 
     // Son yakalanan karenin boyutu.
     int yakalananG, yakalananY;
+    // Size of the AVI being written; live frames of another size are left out of it.
+    int kayitG, kayitY;
     System.Windows.Forms.Timer zamanlayici;
 
     public KayitEkrani()
@@ -250,7 +252,7 @@ class KayitEkrani : Form
                 KaydedilmisKare kare = new KaydedilmisKare { Zaman = DateTime.Now, Veri = jpeg, G = sinir.Width, Y = sinir.Height };
                 tampon.Ekle(kare);
                 // Kayıt süresince canlı akışa da ekle (tampon kareleri + bunlar AVI'ye birlikte yazılacak).
-                if (kayitDevam)
+                if (kayitDevam && sinir.Width == kayitG && sinir.Height == kayitY)
                     lock (liveKilit) { if (liveKuyruk != null) liveKuyruk.Enqueue(jpeg); }
                 // Capture and encode time count against the period. If they take longer, there is
                 // no sleep and the rate drops.
@@ -276,10 +278,13 @@ class KayitEkrani : Form
         // The queue must exist before kayitDevam turns true, so the capture thread finds a queue
         // as soon as it sees the flag.
         lock (liveKilit) { liveKuyruk = new Queue<byte[]>(); }
+        kayitG = g; kayitY = y;
         kayitDevam = true;
         // The file's frame rate is fixed at the start. Later settings changes don't alter it.
         int fps = ayar.FpsHedef;
 
+        // Not a background thread: when recording is switched off or the form closes, the process
+        // waits for the writer to finish the AVI.
         kayitThr = new Thread(() =>
         {
             try
@@ -304,8 +309,9 @@ class KayitEkrani : Form
                     yazici.Bitir();
                 }
             }
-            catch { }
-        }) { IsBackground = true, Name = "QuaraNix-Kayit-Yaz" };
+            // A failed writer ends the recording, so the next one can start.
+            catch { kayitDevam = false; }
+        }) { IsBackground = false, Name = "QuaraNix-Kayit-Yaz" };
         kayitThr.Start();
     }
 

@@ -49,7 +49,8 @@ class OBSBaglanti : IDisposable
 
     string OkuMesaj(int zamanAsimi)
     {
-        StringBuilder sb = new StringBuilder();
+        // Bytes are gathered and decoded once, so a character split between frames stays whole.
+        MemoryStream sb = new MemoryStream();
         // Frames arrive into a 64 KB buffer and are appended until EndOfMessage.
         ArraySegment<byte> buf = new ArraySegment<byte>(new byte[64 * 1024]);
         WebSocketReceiveResult r;
@@ -66,19 +67,19 @@ class OBSBaglanti : IDisposable
             r = t.Result;
             // A Close frame becomes an exception, so the handshake and the reader loop both end.
             if (r.MessageType == WebSocketMessageType.Close) throw new Exception("ws kapandi");
-            sb.Append(Encoding.UTF8.GetString(buf.Array, 0, r.Count));
+            sb.Write(buf.Array, 0, r.Count);
         } while (!r.EndOfMessage);
-        return sb.ToString();
+        return Encoding.UTF8.GetString(sb.ToArray());
     }
 
     void Gonder(object o)
     {
         // ClientWebSocket permits only one send in flight, and requests can come from several
-        // threads.
+        // threads, so the lock is held until the send completes.
         lock (gonderKilit)
         {
             byte[] b = Encoding.UTF8.GetBytes(json.Serialize(o));
-            ws.SendAsync(new ArraySegment<byte>(b), WebSocketMessageType.Text, true, cts.Token).Wait(5000);
+            ws.SendAsync(new ArraySegment<byte>(b), WebSocketMessageType.Text, true, cts.Token).Wait();
         }
     }
 
@@ -144,7 +145,9 @@ class OBSBaglanti : IDisposable
                 else if (op == 7) // RequestResponse
                     Olay(d.ContainsKey("requestType") ? d["requestType"] as string : "", d.ContainsKey("responseData") ? d["responseData"] as Dictionary<string, object> : null);
             }
-            catch { break; }
+            // A message that fails to parse or to handle is skipped. A closed or cancelled socket
+            // ends the loop through its condition.
+            catch { }
         }
     }
 
