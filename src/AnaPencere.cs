@@ -1999,6 +1999,8 @@ class AnaPencere : Form
                 Activate();
                 // The helpers that depend on sign-in, left off at startup, begin here.
                 if (ImlecAyar.Oku().Acik) ImlecPenceresi.Baslat();
+                GorevCubugu.Baslat();
+                if (Deneysel.Acik) OBSMotoru.Baslat();
                 Veri.KatalogYukle();
                 menu.Invalidate();
                 SiteyiYenile();
@@ -2043,21 +2045,22 @@ class AnaPencere : Form
                 else
                 {
                     Activate();
-                    /* Bulutta yedek varsa geri yüklemeyi sor; yoksa şimdiki seçimleri yedekle. */
+                    /* Bulutta yedek varsa geri yüklemeyi sor; site yedek yok derse şimdiki seçimleri yedekle. */
                     ThreadPool.QueueUserWorkItem(__ =>
                     {
                         Dictionary<string, object> vt;
-                        Hesap.YedekAl(out vt);
-                        BeginInvoke(new Action(() =>
+                        bool yok = Hesap.YedekAl(out vt) == Hesap.YedekYokMesaji;
+                        try { BeginInvoke(new Action(() =>
                         {
                             if (vt != null && Diyalog.Sor(this, "Hoş geldin, " + Hesap.Ad,
                                 "Bulutta yedeğin var" + (Veri.S(vt, "sunucuTarihi") != "" ? " (" + Veri.S(vt, "sunucuTarihi")
                                     .Replace("T", " ").Substring(0, 16) + ")" : "") + ". Şimdi geri yüklensin mi?",
                                 "Geri yükle", "Şimdi değil"))
                                 Diyalog.Bilgi(this, "Geri yüklendi", Hesap.Uygula(vt));
-                            else if (vt == null) BulutaYedekle(false);
+                            else if (yok) BulutaYedekle(false);
                             Goster(anahtar);
-                        }));
+                        })); }
+                        catch { }
                     });
                 }
                 Goster(anahtar);

@@ -73,7 +73,7 @@ class GeriBildirimPenceresi : Form {
         // SuppressKeyPress keeps it from also inserting a line break.
         KeyDown += delegate(object s, KeyEventArgs a) {
             if (a.KeyCode == Keys.Escape) Close();
-            else if (a.KeyCode == Keys.Return && a.Control) { a.SuppressKeyPress = true; Gonder(); }
+            else if (a.KeyCode == Keys.Return && a.Control) { a.SuppressKeyPress = true; if (gonder.Enabled) Gonder(); }
         };
     }
 

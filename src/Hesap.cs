@@ -24,6 +24,7 @@ internal static class Hesap
     public static string Rol = ""; // pro | beta | ""
     public static DateTime GirisZamani = DateTime.MinValue;
     public const int GirisGecerliGun = 3;
+    public const string YedekYokMesaji = "Bulutta henüz yedeğin yok.";
     public const string ErkenErisimMesaji = "Bu Discord hesabı QuaraNix erken erişim listesinde değil. Davet için QuaraNix'in sahibine yaz.";
     static string Dosya { get { return Path.Combine(Yol.Cf, "hesap.dat"); } }
     public static string AvatarDosyasi { get { return Path.Combine(Yol.Cf, "avatar.png"); } }
@@ -220,7 +221,7 @@ internal static class Hesap
         try { gövde = CfSite.Istek("GET", "/api/yedek", null, Token, out kod); }
         catch (Exception ex) { return "Buluta ulaşılamadı: " + ex.Message; }
         if (kod == 401) { Cikis(); return "Oturumun kapanmış; tekrar giriş yap."; }
-        if (kod == 404) return "Bulutta henüz yedeğin yok.";
+        if (kod == 404) return YedekYokMesaji;
         if (kod != 200) return "Yedek alınamadı (" + kod + ").";
         y = Veri.Json(gövde);
         return y != null ? null : "Yedek okunamadı.";

@@ -131,7 +131,8 @@ internal static class TamYedek
     /// Önceki yedekle aynı dosya bilgisi (boyut + tarih) tutuyorsa sabit bağlanır;
     /// fark varsa kopyalanır. Yani: ilk yedek büyük, arkasından yalnız değişenler kadar.
     /// </summary>
-    public static string Al(string neden, Action<string> durum)
+    /// <param name="tut">Temizlikte silinmeyecek yedek (geri yüklenen).</param>
+    public static string Al(string neden, Action<string> durum, string tut = null)
     {
         if (!Yol.FiveMGecerli(Yol.FiveMApp)) return "FiveM bulunamadı (" + Yol.FiveMApp + ").";
 
@@ -211,7 +212,7 @@ internal static class TamYedek
                         { "fivem", Yol.FiveMApp }
                     }));
 
-                Temizle();
+                Temizle(tut);
                 return null;
             }
             catch (Exception e)
@@ -230,12 +231,12 @@ internal static class TamYedek
         }
     }
 
-    /// <summary>İlki hariç beş yedek tutar; fazlası silinir. İlk yedek silinmez.</summary>
-    private static void Temizle()
+    /// <summary>İlki hariç beş yedek tutar; fazlası silinir. İlk yedek ve tut silinmez.</summary>
+    private static void Temizle(string tut)
     {
         // Liste is newest first, so skipping five non-first entries leaves exactly the oldest
-        // surplus. The first backup is never counted or deleted.
-        var eski = Liste().Where(x => !x.Ilk).Skip(EnFazla).ToList();
+        // surplus. The first backup and the one being restored are never counted or deleted.
+        var eski = Liste().Where(x => !x.Ilk && x.Id != tut).Skip(EnFazla).ToList();
         foreach (var x in eski)
         {
             try { Directory.Delete(Path.Combine(Kok, x.Id), true); } catch { }
@@ -267,7 +268,7 @@ internal static class TamYedek
             // The current state is backed up before anything is touched. If that fails, nothing in
             // the game folder changes. The lock is already held, but Monitor locks are reentrant
             // on the same thread, so Al does not block here.
-            string hata = Al("geri_yukleme", durum);
+            string hata = Al("geri_yukleme", durum, id);
             if (hata != null) return hata + "\nFiveM'e dokunulmadı.";
 
             // Al's finally has just cleared this flag, so it is set again for the restore.

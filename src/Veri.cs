@@ -220,7 +220,8 @@ static class Veri {
         // The ':' in an id becomes '_' before the name check, so "dct:x" is stored as dct_x.jpg.
         if (url == "" || !GuvenliAd(ad)) continue;
         string yol = Path.Combine(Yol.Onbellek, "onizleme", ad + ".jpg");
-        if (File.Exists(yol) && CfSite.Sha256(File.ReadAllBytes(yol)) == sha) continue;
+        // Without a hash the cached file is kept as it is.
+        if (File.Exists(yol) && (sha == "" || CfSite.Sha256(File.ReadAllBytes(yol)) == sha)) continue;
         // This is outside any try, so a failed preview download aborts the refresh with hata set.
         // Creator images below fail one by one instead.
         byte[] d = CfSite.Indir(url, 15000);
@@ -238,7 +239,7 @@ static class Veri {
           if (url == "" || !ResimUzantilari.Contains(uzanti)) continue;
           Directory.CreateDirectory(YapimciKlasoru);
           string yol = Path.Combine(YapimciKlasoru, id + "_" + tur + uzanti);
-          if (File.Exists(yol) && CfSite.Sha256(File.ReadAllBytes(yol)) == sha) continue;
+          if (File.Exists(yol) && (sha == "" || CfSite.Sha256(File.ReadAllBytes(yol)) == sha)) continue;
           try {
             byte[] d = CfSite.Indir(url, 15000);               // bozuk indirme: öncekini ezme, sonraya kalsın
             if (sha != "" && CfSite.Sha256(d) != sha) continue;

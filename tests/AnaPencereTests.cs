@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -103,6 +104,30 @@ public class AnaPencereTests
                 Assert.Equal(new[] { "qNx0Siyah01", "qNx0Siyah03", "qNx0Neon001" }, ara("black", "siyah"));
                 Assert.Equal(new[] { "qNx0Lofi001" }, ara("", "kedi"));
                 Assert.Empty(ara("", "bulunmayan"));
+            });
+        }
+        finally { Hesap.Cikis(); }
+    }
+
+    // Hesap kartından giriş: buluttaki yedek okunamayınca şimdiki seçimler onun üstüne yedeklenmez.
+    [Fact]
+    public void Giris_BulutYedegiOkunamayincaUstuneYazilmaz()
+    {
+        string yedek = Path.Combine(Environment.GetEnvironmentVariable("QUARANIX_SITE_VERI"), "durum", "yedek", "100000000000000001.json");
+        try
+        {
+            KatalogTests.Dosyayla(yedek, () =>
+            {
+                File.WriteAllText(yedek, "[]");
+                Hesap.Cikis();
+                Ac(f =>
+                {
+                    ((Control)Alan(f, "sayfa")).Controls.OfType<HesapKarti>().Single().Giris();
+                    for (int i = 0; i < 250 && (!Hesap.Girisli || Hesap.GirisBekleniyor); i++) { Application.DoEvents(); Thread.Sleep(20); }
+                    Assert.True(Hesap.Girisli);
+                    for (int i = 0; i < 100; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                });
+                Assert.Equal("[]", File.ReadAllText(yedek));
             });
         }
         finally { Hesap.Cikis(); }

@@ -15,6 +15,7 @@ public class Win32Tests
         string eski = Yol.FiveMApp, kok = Path.Combine(Path.GetTempPath(), "qn-yedek-" + Path.GetRandomFileName());
         string app = Path.Combine(kok, "FiveM.app"), a = Path.Combine(app, "mods", "a.rpf"), b = Path.Combine(app, "plugins", "b.asi");
         var yeni = new string[0];
+        var once = TamYedek.Liste().Select(k => k.Id).ToList();
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(a));
@@ -25,7 +26,6 @@ public class Win32Tests
             // Mono yazma zamanını mikrosaniyeye kadar koyar: kaynaklar tam saniyede, kopyanın zamanı tutsun.
             foreach (var f in new[] { a, b }) File.SetLastWriteTimeUtc(f, new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             Yol.FiveMApp = app;
-            var once = TamYedek.Liste().Select(k => k.Id).ToList();
             Assert.Null(TamYedek.Al("elle", _ => { }));
             File.WriteAllText(b, "değişti, boyu da");
             Assert.Null(TamYedek.Al("elle", _ => { }));
@@ -37,10 +37,17 @@ public class Win32Tests
             Assert.Equal("aynı kalır+", File.ReadAllText(yol(yeni[0], @"mods\a.rpf")));
             Assert.Equal("değişir", File.ReadAllText(yol(yeni[0], @"plugins\b.asi")));
             Assert.Equal("değişti, boyu da", File.ReadAllText(yol(yeni[1], @"plugins\b.asi")));
+            // Beş yedek varken en eskisine dönülür: dönmeden önceki yedek fazlayı silerken dönülen yedek kalır.
+            while (TamYedek.Liste().Count(k => !k.Ilk) < 5) Assert.Null(TamYedek.Al("elle", _ => { }));
+            string bilgi = Path.Combine(Yol.Cf, "tam-yedek", yeni[0], "bilgi.json");
+            File.WriteAllText(bilgi, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(bilgi), "\"tarih\":\"[^\"]*\"", "\"tarih\":\"2000-01-01T00:00:00\""));
+            Assert.Null(TamYedek.GeriYukle(yeni[0], _ => { }));
+            Assert.Equal("değişir", File.ReadAllText(b));
+            Assert.True(File.Exists(bilgi));
         }
         finally
         {
-            foreach (var id in yeni) TamYedek.Sil(id);
+            foreach (var id in TamYedek.Liste().Select(k => k.Id).Except(once)) TamYedek.Sil(id);
             Yol.FiveMApp = eski;
             Directory.Delete(kok, true);
         }
