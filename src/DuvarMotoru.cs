@@ -367,11 +367,14 @@ class DuvarMotoru : ApplicationContext
 			var s = ayar.Cozum(bilgi.Kimlik);
 			if (s == null || !s.Video || !File.Exists(s.Dosya)) continue;
 			string oyn;
-			if (!hazir.TryGetValue(s.Dosya, out oyn))
+			// The key holds the file's write time, so a file replaced at the same path is prepared
+			// again.
+			string anahtar = s.Dosya + "|" + File.GetLastWriteTimeUtc(s.Dosya).Ticks;
+			if (!hazir.TryGetValue(anahtar, out oyn))
 			{
 				// Add returns false while a conversion of this file is pending, so each file is
 				// converted once at a time. The screen is skipped until it is ready.
-				if (hazirlaniyor.Add(s.Dosya))
+				if (hazirlaniyor.Add(anahtar))
 				{
 					string kaynak = s.Dosya;
 					ThreadPool.QueueUserWorkItem(delegate
@@ -379,7 +382,7 @@ class DuvarMotoru : ApplicationContext
 						string cevrilen;
 						try { cevrilen = OynatilacakDosya(kaynak); }
 						catch { cevrilen = kaynak; }
-						try { zamanUstunde(delegate { hazir[kaynak] = cevrilen; hazirlaniyor.Remove(kaynak); }); }
+						try { zamanUstunde(delegate { hazir[anahtar] = cevrilen; hazirlaniyor.Remove(anahtar); }); }
 						catch { }
 					});
 				}
@@ -388,9 +391,9 @@ class DuvarMotoru : ApplicationContext
 			plan.Add(new KeyValuePair<MasaEkrani.Bilgi, string>(bilgi, oyn));
 		}
 
-		// Identity, file and area are all in the summary, so a change in any of them rebuilds the
-		// windows.
-		dosyalar = plan.Select(p => p.Key.Kimlik + "=" + p.Value + "@" + p.Key.Alan.ToString()).ToArray();
+		// Identity, file, its write time and area are all in the summary, so a change in any of
+		// them rebuilds the windows.
+		dosyalar = plan.Select(p => p.Key.Kimlik + "=" + p.Value + ":" + File.GetLastWriteTimeUtc(p.Value).Ticks + "@" + p.Key.Alan.ToString()).ToArray();
 		string ozet = string.Join(";", dosyalar);
 
 		// Masaüstü penceresi kaybolduysa, ekranlar ya da dosyalar değiştiyse perdeler yeniden kurulur.

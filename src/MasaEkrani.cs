@@ -64,9 +64,9 @@ internal static partial class MasaEkrani
             t.SetApartmentState(ApartmentState.STA);
             t.IsBackground = true;
             t.Start();
-            // If the worker does not finish within 10 seconds, the default of T is returned with
-            // no error.
-            t.Join(10000);
+            // If the worker does not finish within 10 seconds, a TimeoutException reaches the
+            // caller; the worker's late result is dropped.
+            if (!t.Join(10000)) throw new TimeoutException();
         }
         if (hata != null) throw hata;
         return sonuc;
@@ -88,8 +88,10 @@ internal static partial class MasaEkrani
         var sonuc = new List<Bilgi>();
         try
         {
-            Calistir(w =>
+            // The worker fills its own list, so one that times out never touches the caller's.
+            sonuc = Calistir(w =>
             {
+                var l = new List<Bilgi>();
                 uint n = w.GetMonitorDevicePathCount();
                 for (uint i = 0; i < n; i++)
                 {
@@ -104,9 +106,9 @@ internal static partial class MasaEkrani
                     catch { continue; }
                     // Only monitors with a positive width and height are listed.
                     if (r.R - r.L > 0 && r.B - r.T > 0)
-                        sonuc.Add(new Bilgi { Kimlik = id, Alan = new Rectangle(r.L, r.T, r.R - r.L, r.B - r.T) });
+                        l.Add(new Bilgi { Kimlik = id, Alan = new Rectangle(r.L, r.T, r.R - r.L, r.B - r.T) });
                 }
-                return 0;
+                return l;
             });
         }
         catch { }

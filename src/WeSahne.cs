@@ -133,7 +133,7 @@ static class WeSahne
                 try
                 {
                     if (!o.ContainsKey("image")) continue;
-                    object v; if (o.TryGetValue("visible", out v) && v is bool && !(bool)v) continue;
+                    object v; if (o.TryGetValue("visible", out v)) { if (v is bool && !(bool)v) continue; var dv = v as Dictionary<string, object>; if (dv != null && dv.ContainsKey("value") && dv["value"] is bool && !(bool)dv["value"]) continue; }
                     double[] sz = o.ContainsKey("size") ? Sayilar(o["size"]) : null;
                     double[] sc = o.ContainsKey("scale") ? Sayilar(o["scale"]) : null;
                     if (sz == null || sz.Length < 2) continue;
