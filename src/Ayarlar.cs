@@ -421,7 +421,7 @@ class RenkSecici : Form
             var onceki = g.Clip;
             g.SetClip(kesim);
             g.DrawImage(alanResmi, alan);
-            g.Clip = onceki;
+            g.Clip = onceki; onceki.Dispose();
         }
         using (var yol = R.Yuvarlak(serit, 8))
         using (var bh = new LinearGradientBrush(serit, Color.Red, Color.Red, 0f))
@@ -456,6 +456,8 @@ class RenkSecici : Form
         catch { }
         try { int zemin = 0x150F0C; DwmSetWindowAttribute(Handle, 35, ref zemin, 4); } catch { } // DWMWA_CAPTION_COLOR
     }
+
+    protected override void Dispose(bool d) { if (d && alanResmi != null) alanResmi.Dispose(); base.Dispose(d); }
 
     public static Color? Sec(IWin32Window sahip, Color ilk)
     {

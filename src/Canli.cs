@@ -180,7 +180,7 @@ internal class WallpaperSecici : Form
                     if (kapak != null) g.DrawImage(kapak, gorsel);
                     else using (var F = new SolidBrush(R.KartUst)) g.FillRectangle(F, gorsel);
                     if (!d.Secilir) using (var F = new SolidBrush(Color.FromArgb(150, R.Zemin))) g.FillRectangle(F, gorsel);
-                    g.Clip = onceki;
+                    g.Clip = onceki; onceki.Dispose();
                 }
                 string etiket = d.Oynar ? "Video" : d.Sahne ? "Sahne · tam görsel" : d.Tur == "scene" ? "Sahne · paket yok" : d.Tur == "web" ? "Web · oynamaz" : d.Tur == "video" ? "Video · dosya yok" : d.Tur + " · oynamaz";
                 int gen = TextRenderer.MeasureText(etiket, R.Y(8.5f, true)).Width + 14;

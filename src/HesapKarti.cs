@@ -66,7 +66,7 @@ class HesapKarti : Blok
                 Region onceki = g.Clip;
                 g.SetClip(dal);
                 g.DrawImage(avatar, av);
-                g.Clip = onceki;
+                g.Clip = onceki; onceki.Dispose();
             }
         }
         else if (Hesap.Girisli)

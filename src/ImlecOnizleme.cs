@@ -72,7 +72,7 @@ internal class ImlecOnizleme : Blok {
             Region onceki = g.Clip;
             g.SetClip(path);
             iz.Ciz(g, saat.Elapsed.TotalSeconds, 0, 0);
-            g.Clip = onceki;
+            g.Clip = onceki; onceki.Dispose();
         }
         RectangleF etiket = new RectangleF(18, 16, TextRenderer.MeasureText("Canlı deneme", R.Y(9.5f)).Width + 22, 30);
         using (var rp = R.Yuvarlak(etiket, 15)) {

@@ -18,6 +18,7 @@ class KareIzgara : Blok
     int sutun=2, kw=140, uzerinde=-1; bool koseUstunde;
 
     public KareIzgara() { Cursor = Cursors.Hand; }
+    protected override void Dispose(bool d) { if (d) foreach (var r in resimler.Values) if (r != null) r.Dispose(); base.Dispose(d); }
     /// <summary>
     /// The card height is a 16:9 preview plus the name strip. For example, kw=140 gives
     /// 140*9/16=78, plus 34, which is 112.
@@ -124,7 +125,7 @@ class KareIzgara : Blok
                 }
                 // Unselectable cards get a half-transparent background wash over the preview.
                 if (!o.Secilir) using (var b=new SolidBrush(Color.FromArgb(150,R.Zemin))) g.FillRectangle(b,pen);
-                g.Clip = oncek;
+                g.Clip = oncek; oncek.Dispose();
             }
 
             if (!string.IsNullOrEmpty(o.Rozet))

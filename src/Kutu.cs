@@ -511,7 +511,7 @@ internal class Kutu : Control
                     lg.InterpolationColors = cb;
                     g.FillRectangle(lg, pr);
                 }
-                g.Clip = eski;
+                g.Clip = eski; eski.Dispose();
             }
         }
 
@@ -537,7 +537,7 @@ internal class Kutu : Control
                 Region eski = g.Clip;
                 g.SetClip(yk);
                 Onizleme(g, o);
-                g.Clip = eski;
+                g.Clip = eski; eski.Dispose();
             }
             bool fav = PackFavori.Var(O.Id);
             // The star is 32 px square, 12 px from the right edge. Clicks accept 4 px around it.
@@ -566,7 +566,7 @@ internal class Kutu : Control
                 Region eski = g.Clip;
                 g.SetClip(yk);
                 Onizleme(g, o);
-                g.Clip = eski;
+                g.Clip = eski; eski.Dispose();
             }
             Ust(g, new Rectangle(P, h + 14, Width - 2 * P, 30), acik);
             R.Yaz(g, O.Kisa, R.Y(10), new Rectangle(P, h + 50, Width - 2 * P, 36), R.Ikincil, TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
@@ -595,7 +595,7 @@ internal class Kutu : Control
                 Region eski = g.Clip;
                 g.SetClip(yk);
                 Onizleme(g, o);
-                g.Clip = eski;
+                g.Clip = eski; eski.Dispose();
             }
             y = h + P;
         }
@@ -609,7 +609,7 @@ internal class Kutu : Control
                 Region eski = g.Clip;
                 g.SetClip(yol);
                 Onizleme(g, o);
-                g.Clip = eski;
+                g.Clip = eski; eski.Dispose();
             }
             x = 18 + w + 18;
             genisGenislik = Width - x - P;

@@ -86,6 +86,7 @@ internal class YanMenu : Control
             if (zaman != avatarZaman)
             {
                 avatarZaman = zaman;
+                if (avatar != null) avatar.Dispose();
                 // Reading the bytes first keeps the file from being locked, so it can be
                 // overwritten while it is shown.
                 avatar = zaman == DateTime.MinValue ? null : Image.FromStream(new MemoryStream(File.ReadAllBytes(yol)));
@@ -211,7 +212,7 @@ internal class YanMenu : Control
                         var kirpintimak = g.Clip;
                         g.SetClip(yol, CombineMode.Intersect);
                         g.DrawImage(img, av);
-                        g.Clip = kirpintimak;
+                        g.Clip = kirpintimak; kirpintimak.Dispose();
                     }
                     else using (var dol = new SolidBrush(R.Saydam(R.Vurgu, 60))) g.FillPath(dol, yol);
                     using (var kal = new Pen(R.Saydam(R.Vurgu, 140), 1.5f)) g.DrawEllipse(kal, av);

@@ -193,7 +193,7 @@ internal class Dugme : Control {
                 float buy = (float)Math.Sqrt(Width * Width + Height * Height) * Animasyon.Yumusak(g2);
                 using (var f = new SolidBrush(Color.FromArgb((int)(80 * (1 - g2)), Color.White)))
                     g.FillEllipse(f, dalgaMerkez.X - buy, dalgaMerkez.Y - buy, buy * 2, buy * 2);
-                g.Clip = önce;
+                g.Clip = önce; önce.Dispose();
             }
         }
         // Centres the icon and text as one group. The 24 must match the icon slot below and
