@@ -50,7 +50,7 @@ class OBSBaglanti : IDisposable
     string OkuMesaj(int zamanAsimi)
     {
         // Bytes are gathered and decoded once, so a character split between frames stays whole.
-        MemoryStream sb = new MemoryStream();
+        MemoryStream ham = new MemoryStream();
         // Frames arrive into a 64 KB buffer and are appended until EndOfMessage.
         ArraySegment<byte> buf = new ArraySegment<byte>(new byte[64 * 1024]);
         WebSocketReceiveResult r;
@@ -67,9 +67,9 @@ class OBSBaglanti : IDisposable
             r = t.Result;
             // A Close frame becomes an exception, so the handshake and the reader loop both end.
             if (r.MessageType == WebSocketMessageType.Close) throw new Exception("ws kapandi");
-            sb.Write(buf.Array, 0, r.Count);
+            ham.Write(buf.Array, 0, r.Count);
         } while (!r.EndOfMessage);
-        return Encoding.UTF8.GetString(sb.ToArray());
+        return Encoding.UTF8.GetString(ham.ToArray());
     }
 
     void Gonder(object o)
