@@ -27,7 +27,7 @@ internal static class Yardimci
         var istek = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:3810/komut"); istek.Method = "POST"; istek.Timeout = 2000; istek.ReadWriteTimeout = 2000; istek.Proxy = null;
         istek.ContentType = "text/plain; charset=utf-8"; istek.Headers["X-CF-Anahtar"] = anahtar;
         byte[] gov = Encoding.UTF8.GetBytes(metin); istek.ContentLength = gov.Length;
-        using (var is2 = istek.GetRequestStream()) is2.Write(gov, 0, gov.Length);
+        using (var akis = istek.GetRequestStream()) akis.Write(gov, 0, gov.Length);
         using (var cevap = istek.GetResponse()) using (var oku = new StreamReader(cevap.GetResponseStream()))
         {
             var o = Veri.Json(oku.ReadToEnd()); object no;
