@@ -184,14 +184,14 @@ internal class Dugme : Control {
                 if (u > 0.01f)
                     using (var f = new SolidBrush(Color.FromArgb((int)(36 * u), Color.White))) g.FillPath(f, path);
             }
-            float g2 = dalga.Deger;
-            if (g2 < 0.995f) {
+            float ilerleme = dalga.Deger;
+            if (ilerleme < 0.995f) {
                 var önce = g.Clip;
                 g.SetClip(path);
                 // A radius up to the diagonal covers the whole button from any click point. Its
                 // alpha fades from 80 to 0.
-                float buy = (float)Math.Sqrt(Width * Width + Height * Height) * Animasyon.Yumusak(g2);
-                using (var f = new SolidBrush(Color.FromArgb((int)(80 * (1 - g2)), Color.White)))
+                float buy = (float)Math.Sqrt(Width * Width + Height * Height) * Animasyon.Yumusak(ilerleme);
+                using (var f = new SolidBrush(Color.FromArgb((int)(80 * (1 - ilerleme)), Color.White)))
                     g.FillEllipse(f, dalgaMerkez.X - buy, dalgaMerkez.Y - buy, buy * 2, buy * 2);
                 g.Clip = önce; önce.Dispose();
             }
