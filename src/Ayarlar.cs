@@ -505,7 +505,7 @@ class ImlecAyar
             float u;
             // The value is read with the invariant culture to match how Yaz writes it, and clamped
             // to 0.15–0.8.
-            if (float.TryParse(Veri.S(k, "uzunluk"), System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out u))
+            if (float.TryParse(Veri.S(k, "uzunluk"), NumberStyles.Float, CultureInfo.InvariantCulture, out u))
                 a.Uzunluk = Math.Max(.15f, Math.Min(.8f, u));
         }
         catch { }
