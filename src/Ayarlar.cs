@@ -64,8 +64,7 @@ class KomutIzgara : Blok
     protected override void OnMouseMove(MouseEventArgs e)
     {
         int i = Bul(e.Location);
-        bool kopya = i >= 0;
-        Cursor = kopya ? Cursors.Hand : Cursors.Default;
+        Cursor = i >= 0 ? Cursors.Hand : Cursors.Default;
         // Transitions start only when the hovered card changes. The old card fades to 0 and the
         // new one to 1, so moving inside one card does not restart anything.
         if (i != uzerinde)
@@ -88,7 +87,7 @@ class KomutIzgara : Blok
         int i = Bul(e.Location);
         if (i < 0 || e.Button != MouseButtons.Left) return;
         var k = komutlar[i];
-        Rectangle a = Alan(i); // kart her zaman kopyalar; düğmesi yalnız görseldir
+        // kart her zaman kopyalar; düğmesi yalnız görseldir
         try
         {
             Clipboard.SetText(KomutMotoru.Olustur(k, new Dictionary<string, string>()));
