@@ -149,22 +149,22 @@ class AramaKutusu : Blok
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        Graphics a = e.Graphics;
-        a.Clear(R.Zemin);
+        Graphics g = e.Graphics;
+        g.Clear(R.Zemin);
 
         int sk = SuzgecGenisligi();
         // The frame stops 14 px short of the filter strip.
         RectangleF alan = new RectangleF(0.5f, 0.5f, Width - sk - 14, Height - 1);
-        R.Kutu(a, alan, 12, R.Kart, kutu.Focused ? R.Saydam(R.Vurgu, 120) : R.Kenar);
-        R.Yaz(a, "\uE721", R.Ikon(11), new Rectangle(16, 0, 20, Height), R.Ikincil, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+        R.Kutu(g, alan, 12, R.Kart, kutu.Focused ? R.Saydam(R.Vurgu, 120) : R.Kenar);
+        R.Yaz(g, "\uE721", R.Ikon(11), new Rectangle(16, 0, 20, Height), R.Ikincil, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
 
         for (int i = 0; i < dugmeler.Count; i++)
         {
             Rectangle r = dugmeler[i];
             bool secili = i == Secili;
-            R.Kutu(a, r, 17, secili ? R.Saydam(R.Vurgu, 40) : i == uzerinde ? R.KartUst : R.Kart,
+            R.Kutu(g, r, 17, secili ? R.Saydam(R.Vurgu, 40) : i == uzerinde ? R.KartUst : R.Kart,
                 secili ? R.Saydam(R.Vurgu, 150) : R.Kenar);
-            R.Yaz(a, Suzgecler[i], R.Y(10, true), r, secili ? R.Vurgu : R.Ikincil,
+            R.Yaz(g, Suzgecler[i], R.Y(10, true), r, secili ? R.Vurgu : R.Ikincil,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
     }

@@ -154,9 +154,9 @@ class KomutIzgara : Blok
             }
             else
             {
-                using (var pee = R.Yuvarlak(ce, 9))
-                using (var ebh = R.Gradyan(ce, 255, 0, null, Color.FromArgb(167, 139, 250)))
-                    g.FillPath(ebh, pee);
+                using (var yol = R.Yuvarlak(ce, 9))
+                using (var firca = R.Gradyan(ce, 255, 0, null, Color.FromArgb(167, 139, 250)))
+                    g.FillPath(firca, yol);
             }
             R.Yaz(g, yeni ? "Kopyalandı" : "Kopyala", R.Y(9.5f, true), ce, yeni ? R.Yesil : Color.Black, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
