@@ -1,5 +1,5 @@
 /* Stand-in for Windows' kernel32.dll (libkernel32.so), for Mono on Linux.
- * Only what QuaraNix imports: CreateHardLinkW (M03-QuaraNix-TamYedek.cs), made as a real hard link.
+ * Only what QuaraNix imports: CreateHardLinkW (TamYedek.cs), made as a real hard link.
  * Mono's /etc/mono/config maps kernel32.dll (for Copy/Fill/Move/ZeroMemory) to __Internal, and
  * that map sends every kernel32 import to the process itself, not to this file: QuaraNix.exe.config
  * (src/App.config) maps QuaraNix's own kernel32 imports to libkernel32.so. */
