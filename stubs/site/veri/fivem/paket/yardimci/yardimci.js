@@ -1,5 +1,5 @@
 // Stand-in: QuaranixF'in yardımcısı (FiveM paketindeki yardimci/yardimci.js). QuaraNix'in
-// çağırdıkları (Yardimci.cs, komuttakip.cs, Kurulum.cs, AnaPencere.cs) için 127.0.0.1:3810'da
+// çağırdıkları (Yardimci.cs, KomutMotoru.cs, Kurulum.cs, AnaPencere.cs) için 127.0.0.1:3810'da
 // küçük bir sunucu; gerçek FiveM menüsü burada yok, onun tarafı /cf/komut uçlarıdır.
 //   GET  /cf/ayarlar        {acik, komutTamam, yenileme}  (açık eklentiler Cf\ayarlar.json'dan)
 //   POST /komut             gövde: F8 komutu; X-CF-Anahtar = Cf\komut_anahtari.txt → {no}
