@@ -245,7 +245,7 @@ internal static class PackMotoru {
   private static void YerelYaz(List<Dictionary<string, object>> l) {
     Directory.CreateDirectory(Klasor);
     File.WriteAllText(YerelListe, new JavaScriptSerializer()
-      .Serialize((object) l));
+      .Serialize(l));
   }
 
   // Türkçe karakterler dönüştürülüp güvenli id üretilir
@@ -1003,7 +1003,7 @@ internal static class PackMotoru {
         // metin URL'e girmez.
         string sz = Veri.S(d, "sha256");
         // The hash becomes part of the URL, so it must be exactly 64 lowercase hex characters.
-        if (sbol != null && !System.Text.RegularExpressions.Regex.IsMatch(
+        if (sbol != null && !Regex.IsMatch(
             sz, "^[0-9a-f]{64}$"))
           return "Pack'te geçersiz dosya özeti var. Kurulmadı.";
         CfSite.IndirDosyaya(
