@@ -833,13 +833,13 @@ internal static class PackMotoru {
       // The cast expects Veri.Json to return JSON arrays as object[]. The first failing entry
       // stops the remaining copies and is reported as "hata: ...".
       foreach (object[] i in (object[]) d["islemler"]) {
-        string[] is2 = i.Select(x => x.ToString()).ToArray();
-        string yol = Path.GetFullPath(is2[1]);
+        string[] islem = i.Select(x => x.ToString()).ToArray();
+        string yol = Path.GetFullPath(islem[1]);
         if (!string.Equals(Path.GetDirectoryName(yol), izinli,
             StringComparison.OrdinalIgnoreCase)
           || !yol.EndsWith(".rpf", StringComparison.OrdinalIgnoreCase))
           throw new Exception("izin verilmeyen hedef: " + yol);
-        File.Copy(is2[0], yol, true);
+        File.Copy(islem[0], yol, true);
       }
     } catch (Exception e) { sonuc = "hata: " + e.Message; }
     try { File.WriteAllText(plan + ".sonuc", sonuc); } catch { }
@@ -933,7 +933,7 @@ internal static class PackMotoru {
     // When the pack says its files live in the shared store, each file is fetched by its SHA-256
     // name. Otherwise the file is fetched under the pack's own folder, with each path segment
     // URL-escaped.
-    string sbol = Veri.S(paket, "depo") == "/veri/fivem/depo/"
+    string ortakDepo = Veri.S(paket, "depo") == "/veri/fivem/depo/"
       ? "/veri/fivem/depo/" : null;
     if (dosyalar.Count == 0)
       return "Pack boş görünüyor.";
@@ -1001,13 +1001,13 @@ internal static class PackMotoru {
         long onceki = sirada;
         // Adres yalnız sayı + küçük harf özetten kurulur; paketten gelen
         // metin URL'e girmez.
-        string sz = Veri.S(d, "sha256");
+        string ozet = Veri.S(d, "sha256");
         // The hash becomes part of the URL, so it must be exactly 64 lowercase hex characters.
-        if (sbol != null && !Regex.IsMatch(
-            sz, "^[0-9a-f]{64}$"))
+        if (ortakDepo != null && !Regex.IsMatch(
+            ozet, "^[0-9a-f]{64}$"))
           return "Pack'te geçersiz dosya özeti var. Kurulmadı.";
         CfSite.IndirDosyaya(
-          sbol != null ? sbol + sz : "/veri/fivem/packler/" + id + "/"
+          ortakDepo != null ? ortakDepo + ozet : "/veri/fivem/packler/" + id + "/"
           + string.Join("/", yol.Split('/')
             .Select(Uri.EscapeDataString)),
           h, Veri.S(d, "sha256"), Convert.ToInt64(d["boy"]),
@@ -1527,10 +1527,10 @@ internal static class PackMotoru {
     if (id == null) {
       // Yeni pack: kullanıcının listesine yerel pack olarak ekle
       // (içerik listesi ve mods bilgisi her zamanki gibi çıkarılır)
-      List<Dictionary<string, object>> ler = Yereller();
+      List<Dictionary<string, object>> yereller = Yereller();
       ad = "FiveM'de bulunan pack";
       // Names are made unique: "FiveM'de bulunan pack", then " 2", " 3" and so on.
-      for (int n = 2; ler.Any(e => Veri.S(e, "ad") == ad); n++)
+      for (int n = 2; yereller.Any(e => Veri.S(e, "ad") == ad); n++)
         ad = "FiveM'de bulunan pack " + n;
       // Dosyaların geçici kopyası açılır, pack oradan eklenir.
       string ayrik = Path.Combine(Yol.Indirilen, "bulunan");
