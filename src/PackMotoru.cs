@@ -1031,7 +1031,6 @@ internal static class PackMotoru {
 
     // Pack'te ya da oyunda olmayan timecycle'ları isteyen hava
     // dosyası kurulmaz
-    string depoKok = depo;
     // ToList lets the loop remove entries from dosyalar. A timecycle counts as present if the pack
     // ships "citizen/" plus that path or the game has it. A read error keeps the weather file.
     foreach (Dictionary<string, object> e
@@ -1040,7 +1039,7 @@ internal static class PackMotoru {
         StringComparison.OrdinalIgnoreCase)).ToList())
       try {
         string icerik = File.ReadAllText(Path.Combine(
-          depoKok, Veri.S(e, "yol").Replace('/', '\\')));
+          depo, Veri.S(e, "yol").Replace('/', '\\')));
         var packYollari = new HashSet<string>(dosyalar.Select(
           d => Veri.S(d, "yol").ToLowerInvariant()));
         var eksik = PackCekirdek.Motor.HavaEksikleri(icerik,
@@ -1102,12 +1101,12 @@ internal static class PackMotoru {
         // elevation prompt per install.
         if (GtaYolu(goreli)) {
           gtaIslemleri.Add(new[] {
-            Path.Combine(depoKok, goreli.Replace('/', '\\')), h
+            Path.Combine(depo, goreli.Replace('/', '\\')), h
           });
           continue;
         }
         Directory.CreateDirectory(Path.GetDirectoryName(h));
-        File.Copy(Path.Combine(depoKok,
+        File.Copy(Path.Combine(depo,
           goreli.Replace('/', '\\')), h, true);
       }
       // Ses RPF'leri GTA V'in klasörüne kurulur
@@ -1570,14 +1569,13 @@ internal static class PackMotoru {
     if (kayit == null) {
       // With no installed pack, the found files are adopted as installed. There are no backups, so
       // uninstalling only deletes them.
-      Dictionary<string, object> yeni = new Dictionary<string, object> {
+      KayitYaz(new Dictionary<string, object> {
         { "id", id }, { "ad", ad }, { "surum", "elle" },
         { "tarih", DateTime.Now.ToString("s") },
         { "dosyalar", yabanci },
         { "yedekler", new List<string>() },
         { "elle", true }
-      };
-      KayitYaz(yeni);
+      });
       return new TaramaSonucu {
         Degisti = true, Baslik = ad + " algılandı",
         Mesaj = "FiveM klasörüne elle eklenmiş bir pack bulundu ("
