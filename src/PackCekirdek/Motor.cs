@@ -57,7 +57,7 @@ namespace PackCekirdek
                     Ekle(plan, k, Birlestir(onek, Path.GetFileName(k)), derinlik, isle);
             };
             foreach (string kaynak in kaynaklar)
-                isle(kaynak, kaynaklar.Length > 1 ? null : null, 0);
+                isle(kaynak, null, 0);
 
             // Aynı yere giden iki kaynak varsa en iyisi kalır
             foreach (var grup in plan.Dosyalar.Where(d => d.Durum != Durum.Atlandi && d.Hedef != null)
@@ -639,7 +639,7 @@ namespace PackCekirdek
         /// <summary>
         /// Keys are compared case-insensitively, and the values are shown to the user.
         /// </summary>
-        static readonly System.Collections.Generic.Dictionary<string, string> Riskli = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        static readonly Dictionary<string, string> Riskli = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "dlclist.xml", "eski sürümse yeni DLC'ler yüklenmez" },
             { "vehicles.meta", "eski sürümse yeni araçlar bozulur" },
