@@ -113,13 +113,13 @@ namespace PackCekirdek
             // entries.
             foreach (var w in p.Dosyalar.Where(d => d.Durum == Durum.Kurulacak && d.Hedef != null && d.Hedef.EndsWith("/levels/gta5/weather.xml", StringComparison.OrdinalIgnoreCase)).ToList())
             {
-                string ad0;
+                string icerik;
                 // An unreadable weather.xml stays as planned without being checked.
-                try { ad0 = File.ReadAllText(w.Gercek); } catch { continue; }
+                try { icerik = File.ReadAllText(w.Gercek); } catch { continue; }
                 // A timecycle counts as present if the game ships it or a planned install lands on
                 // the same path under fivem:citizen/.
                 Func<string, bool> varMi = y => OyundaVar(y) || p.Dosyalar.Any(d => d.Durum == Durum.Kurulacak && d.Hedef != null && d.Hedef.Equals("fivem:citizen/" + y, StringComparison.OrdinalIgnoreCase));
-                foreach (string eski in HavaEksikleri(ad0, varMi))
+                foreach (string eski in HavaEksikleri(icerik, varMi))
                 {
                     string ad = Path.GetFileName(eski);
                     // Any listed file with the same name qualifies, including skipped ones.
@@ -132,7 +132,7 @@ namespace PackCekirdek
                         Kur(kandidat, "fivem:citizen/" + eski, 60, "weather.xml bu hava timecycle'ını istiyor");
                 }
                 // This is recomputed because varMi now also sees the timecycles promoted above.
-                var kalan = HavaEksikleri(ad0, varMi);
+                var kalan = HavaEksikleri(icerik, varMi);
                 if (kalan.Count > 0)
                 {
                     w.Durum = Durum.Belirsiz;
@@ -260,9 +260,9 @@ namespace PackCekirdek
                         Kur(d, "fivem:" + fy, temel + 30);
                         return;
                     }
-                    string ikopat = TimecycleHedefi(ad, d.Gercek);
-                    if (ikopat != null)
-                    { Kur(d, "fivem:citizen/" + ikopat, temel + 5, "içeriğinden: " + Path.GetFileName(ikopat)); return; }
+                    string timecycleHedef = TimecycleHedefi(ad, d.Gercek);
+                    if (timecycleHedef != null)
+                    { Kur(d, "fivem:citizen/" + timecycleHedef, temel + 5, "içeriğinden: " + Path.GetFileName(timecycleHedef)); return; }
                     if (Bilgi.Adlar.TryGetValue(ad, out var adYerler))
                     {
                         string aday = adYerler.Count == 1 ? adYerler[0] : EnIyiAday(adYerler, dusuk);
@@ -325,11 +325,11 @@ namespace PackCekirdek
                 { Kur(d, "fivem:citizen/" + h, temel + 25); return; }
             }
 
-            string kopat = TimecycleHedefi(ad, d.Gercek);
-            if (kopat != null)
+            string timecycleYolu = TimecycleHedefi(ad, d.Gercek);
+            if (timecycleYolu != null)
             {
-                Kur(d, "fivem:citizen/" + kopat, temel + 5,
-                    ad.StartsWith("timecycle_mods", StringComparison.OrdinalIgnoreCase) ? null : "içeriğinden: " + Path.GetFileName(kopat));
+                Kur(d, "fivem:citizen/" + timecycleYolu, temel + 5,
+                    ad.StartsWith("timecycle_mods", StringComparison.OrdinalIgnoreCase) ? null : "içeriğinden: " + Path.GetFileName(timecycleYolu));
                 return;
             }
 
