@@ -21,7 +21,7 @@ internal static class KomutMotoru {
     }
 
     public static string Olustur(FiveMKomut k, Dictionary<string, string> degerler) {
-        string cx = k.Sablon;
+        string komut = k.Sablon;
         foreach (KomutAlani a in k.Alanlar) {
             string d;
             if (!degerler.TryGetValue(a.Ad, out d)) d = a.Varsayilan ?? "";
@@ -29,9 +29,9 @@ internal static class KomutMotoru {
             d = (d ?? "").Replace("\"", "").Replace("\r", " ").Replace("\n", " ").Trim();
             // Every occurrence of {Ad} is replaced. A field with no value uses its default, and
             // null becomes empty.
-            cx = cx.Replace("{" + a.Ad + "}", d);
+            komut = komut.Replace("{" + a.Ad + "}", d);
         }
-        return cx.Trim();
+        return komut.Trim();
     }
 
     /// <returns>ok ve kullanıcıya gösterilecek açıklama</returns>
@@ -71,7 +71,7 @@ internal static class KomutMotoru {
     public static string CfgYaz(string metin) {
         string yol = CfgYolu;
         if (!File.Exists(yol)) return "FiveM'in ayar dosyası bulunamadı (FiveM'i bir kez açıp kapat).";
-        string metinCfg; string sonSatir;
+        string metinCfg; string satirSonu;
         List<string> satirlar;
         try {
             metinCfg = File.ReadAllText(yol);
@@ -79,16 +79,16 @@ internal static class KomutMotoru {
 
         // Keeps the file's own line-ending style. Lines are split on \n only after CRLF has been
         // normalised.
-        sonSatir = metinCfg.Contains("\r\n") ? "\r\n" : "\n";
+        satirSonu = metinCfg.Contains("\r\n") ? "\r\n" : "\n";
         satirlar = new List<string>(metinCfg.Replace("\r\n", "\n").Split('\n'));
         while (satirlar.Count > 0 && satirlar[satirlar.Count - 1] == "") satirlar.RemoveAt(satirlar.Count - 1);
 
-        var iw = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+        var secenek = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
         // The bind text takes three groups: device, key, and a quoted action with no quotes
         // inside. The seta text takes a name and one token with no spaces. Anything else is
         // refused for the closed-game path.
-        Match bind = Regex.Match(metin, @"^bind\s+(\S+)\s+(\S+)\s+""([^""]*)""$", iw);
-        Match unbind = Regex.Match(metin, @"^unbind\s+(\S+)\s+(\S+)$", iw);
+        Match bind = Regex.Match(metin, @"^bind\s+(\S+)\s+(\S+)\s+""([^""]*)""$", secenek);
+        Match unbind = Regex.Match(metin, @"^unbind\s+(\S+)\s+(\S+)$", secenek);
         Match seta = Regex.Match(metin, @"^([A-Za-z_][A-Za-z0-9_]*)\s+(\S+)$");
         if (bind.Success || unbind.Success) {
             Match m = bind.Success ? bind : unbind;
@@ -129,7 +129,7 @@ internal static class KomutMotoru {
             // The new content goes to a side file first, so a failed write leaves fivem.cfg
             // untouched. It is written without a BOM, in the line ending found at read time, with
             // exactly one trailing line end.
-            File.WriteAllText(yol + ".quaranix", string.Join(sonSatir, satirlar) + sonSatir, new UTF8Encoding(false));
+            File.WriteAllText(yol + ".quaranix", string.Join(satirSonu, satirlar) + satirSonu, new UTF8Encoding(false));
             File.Copy(yol + ".quaranix", yol, true);
             File.Delete(yol + ".quaranix");
         } catch (Exception e) {
@@ -357,8 +357,8 @@ internal class KomutPenceresi : Form {
         // If attribute 20 returns a nonzero result, 19 is tried with the same value. Any failure
         // only affects window chrome, so it is ignored.
         try { if (DwmSetWindowAttribute(Handle, 20, ref v, 4) != 0) DwmSetWindowAttribute(Handle, 19, ref v, 4); } catch { }
-        int g1 = 0x00150F0C;
-        try { DwmSetWindowAttribute(Handle, 35, ref g1, 4); } catch { }
+        int zemin = 0x00150F0C;
+        try { DwmSetWindowAttribute(Handle, 35, ref zemin, 4); } catch { }
     }
 
     [System.Runtime.InteropServices.DllImport("dwmapi.dll")]
