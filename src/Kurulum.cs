@@ -90,10 +90,10 @@ static class Kurulum
                 // Inside data, only subfolders outside OnarVeriKalan are removed. Loose files
                 // there are deleted without being reported.
                 if (ad == "data") {
-                    foreach (var d2 in Directory.GetDirectories(d)) {
-                        if (!OnarVeriKalan.Contains(Path.GetFileName(d2).ToLowerInvariant())) {
-                            durum("Siliniyor: data\\" + Path.GetFileName(d2));
-                            OnarKlasorSil(d2, hatalar);
+                    foreach (var alt in Directory.GetDirectories(d)) {
+                        if (!OnarVeriKalan.Contains(Path.GetFileName(alt).ToLowerInvariant())) {
+                            durum("Siliniyor: data\\" + Path.GetFileName(alt));
+                            OnarKlasorSil(alt, hatalar);
                         }
                     }
                     foreach (var f in Directory.GetFiles(d)) {
@@ -410,9 +410,9 @@ static class Kurulum
         Yardimci.Gonder("/kapat");
         Thread.Sleep(600);
         try {
-            string yg = Path.GetDirectoryName(Yol.Yedek);
-            if (Directory.Exists(yg)) {
-                Directory.Delete(yg, true);
+            string yedekKlasoru = Path.GetDirectoryName(Yol.Yedek);
+            if (Directory.Exists(yedekKlasoru)) {
+                Directory.Delete(yedekKlasoru, true);
             }
         } catch { }
         UiUrlSil();
