@@ -40,7 +40,7 @@ internal class QuaranixFKarti : Blok
     private void Calistir(bool sifirla)
     {
         string not = "";
-        // The lambda assigns `not` through its out parameter, and notAl reads it only after is_
+        // The lambda assigns `not` through its out parameter, and notAl reads it only after islem
         // has run, so the success message ends with whatever Kurulum.Kur wrote. True installs;
         // false repairs.
         Is(() => Kurulum.Kur(sifirla, out not),
@@ -49,20 +49,20 @@ internal class QuaranixFKarti : Blok
     }
 
     /// <summary>
-    /// Nothing runs, and Yenile is not called, if FivemKapat returns false. is_ returns null on
+    /// Nothing runs, and Yenile is not called, if FivemKapat returns false. islem returns null on
     /// success or error text to show as a warning.
     /// </summary>
-    private void Is(Func<string> is_, string bitti, string ek, Func<string> notAl = null)
+    private void Is(Func<string> islem, string bitti, string ek, Func<string> notAl = null)
     {
         var f = FindForm();
         if (!Kurulum.FivemKapat(f)) return;
         f.UseWaitCursor = true;
         // The form stays disabled while the work runs and is always re-enabled in finally, even
-        // when is_ throws.
+        // when islem throws.
         f.Enabled = false;
         try
         {
-            var hata = is_();
+            var hata = islem();
             if (hata != null) MessageBox.Show(f, hata, "QuaraNix", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             else MessageBox.Show(f, bitti + (notAl != null ? notAl() : ek), "QuaraNix", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
