@@ -366,7 +366,7 @@ static class VencordY
         {
             // Replacement ids are mapped to file names: "dcs:" to the site theme file and "dosya:"
             // to the raw name. Only entries that are currently enabled are kept.
-            List<string> dosyalar = t.Yerine.Select(i => i.StartsWith("dcs:") ? SiteTemaDosyasi(i.Substring(4)) : (i.StartsWith("dosya:") ? i.Substring(6) : (string)null)).Where(f => f != null && acik.Contains(f)).ToList();
+            List<string> dosyalar = t.Yerine.Select(i => i.StartsWith("dcs:") ? SiteTemaDosyasi(i.Substring(4)) : (i.StartsWith("dosya:") ? i.Substring(6) : null)).Where(f => f != null && acik.Contains(f)).ToList();
             if (dosyalar.Count == 0) continue;
             // The new theme is downloaded before anything is switched. A download or hash failure
             // throws before any theme is changed.
@@ -592,8 +592,7 @@ static class VencordY
         Directory.CreateDirectory(Path.GetDirectoryName(AyarDosyasi));
 
         // The serializer's default length limit is raised so large settings can still be written.
-        var yaz_json = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
-        File.WriteAllText(AyarDosyasi + ".yeni", yaz_json.Serialize(ayar));
+        File.WriteAllText(AyarDosyasi + ".yeni", new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(ayar));
 
         // Delete-then-move leaves a short window with no settings.json. ayarZamani is reset
         // because the new file's write time may not differ from the cached one.
