@@ -618,7 +618,7 @@ static class VencordY
             sonuc = true;
         }
 
-        bool istemciToplu = false;
+        bool istemciEskidi = false;
         if (DiscordAcik)
         {
             try
@@ -629,13 +629,13 @@ static class VencordY
                 DateTime degisti = Directory.Exists(Istemci) ? Directory.GetFiles(Istemci).Select(File.GetLastWriteTime).DefaultIfEmpty(DateTime.MinValue).Max() : DateTime.MinValue;
                 // Client files modified more than 5 seconds after Discord started mean the running
                 // copy is out of date.
-                istemciToplu = baslangic != DateTime.MaxValue && degisti > baslangic.AddSeconds(5);
+                istemciEskidi = baslangic != DateTime.MaxValue && degisti > baslangic.AddSeconds(5);
             }
             catch { }
         }
-        if (istemciToplu != yenidenGerekli.Contains("@istemci"))
+        if (istemciEskidi != yenidenGerekli.Contains("@istemci"))
         {
-            if (istemciToplu) yenidenGerekli.Add("@istemci"); else yenidenGerekli.Remove("@istemci");
+            if (istemciEskidi) yenidenGerekli.Add("@istemci"); else yenidenGerekli.Remove("@istemci");
             sonuc = true;
         }
         // Once Discord is closed, restart markers are obsolete. Live toggles that were never
@@ -870,8 +870,8 @@ static class VencordY
         foreach (KeyValuePair<string, object> p in Veri.Alt(Ayar(), "plugins"))
         {
             Dictionary<string, object> e = p.Value as Dictionary<string, object>;
-            object v2;
-            if (e != null && e.TryGetValue("enabled", out v2) && v2 is bool) ekl[p.Key] = v2;
+            object v;
+            if (e != null && e.TryGetValue("enabled", out v) && v is bool) ekl[p.Key] = v;
         }
         foreach (KeyValuePair<string, bool> b in bekleyenEklenti) ekl[b.Key] = b.Value;
         y["eklentiler"] = ekl;
