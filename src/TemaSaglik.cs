@@ -72,7 +72,7 @@ static class TemaSaglik
             {
                 // Same path and same write time: a finished result is returned, but null while its
                 // scan is still running, so only one scan runs per file version.
-                return mevcut.Bitti ? mevcut : (Durum)null;
+                return mevcut.Bitti ? mevcut : null;
             }
             // This placeholder is what stops a second Al call from queueing another scan before
             // the first one ends.
