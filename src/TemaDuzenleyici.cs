@@ -658,7 +658,7 @@ class TemaDuzenleyici : Panel
                 var oo = o;
                 var isim = m.Items.Add(oo.Ad, null, (a, x) => { secildi(oo.Id.Substring(4)); SagPaneliKur(); });
                 // The current font is shown in bold.
-                if (oo.Id == "dcf:" + secili) (isim as ToolStripItem).Font = R.Y(10, true);
+                if (oo.Id == "dcf:" + secili) isim.Font = R.Y(10, true);
             }
             m.Closed += (a, x) => BeginInvoke(new Action(m.Dispose));
             m.Show(dugme, new Point(0, dugme.Height));
