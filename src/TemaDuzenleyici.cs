@@ -86,7 +86,7 @@ class TemaDuzenleyici : Panel
     readonly KatalogOge temaOge;
     string CssYolu => tema == "kendi" ? Path.Combine(VencordY.TemaKlasoru, "quaranix-ozel.theme.css") : Path.Combine(VencordY.TemaKlasoru, VencordY.SiteTemaDosyasi(tema));
     readonly Form ev;
-    readonly System.Windows.Forms.Timer bakici;
+    readonly Timer bakici;
     readonly EventHandler evDegisti;
 
     // Önizleme: Discord'un kendi penceresi, tuvalin üstüne oturuyor.
@@ -101,7 +101,7 @@ class TemaDuzenleyici : Panel
     readonly Dugme sekmeArka, sekmeCss, uygula, canliD;
     bool cssDegisti, bitti;
     readonly List<Action<ArkaPlan>> bekleyen = new List<Action<ArkaPlan>>();
-    readonly System.Windows.Forms.Timer zaman;
+    readonly Timer zaman;
     ArkaPlan ayar;
 
     public TemaDuzenleyici(string tema, Form sahip)
@@ -183,12 +183,12 @@ class TemaDuzenleyici : Panel
         Controls.Add(orta); Controls.Add(sag); Controls.Add(sol); Controls.Add(ust);
         orta.Resize += (s, e) => OnizlemeYerlestir();
 
-        zaman = new System.Windows.Forms.Timer { Interval = 900 };
+        zaman = new Timer { Interval = 900 };
         // The timer stops itself, so it fires once per pause. The flags are re-checked because
         // live mode may have been turned off meanwhile.
         zaman.Tick += (s, e) => { zaman.Stop(); if (canli && cssDegisti) CssYaz(); };
 
-        bakici = new System.Windows.Forms.Timer { Interval = 2000 };
+        bakici = new Timer { Interval = 2000 };
         bakici.Tick += (s, e) => { OnizlemeNabiz(true); OnizlemeBagla(); };
         evDegisti = (s, e) => OnizlemeYerlestir();
 
@@ -445,7 +445,7 @@ class TemaDuzenleyici : Panel
             uygula.Text = "Uygulandı"; uygula.Invalidate();
             // Each click starts its own timer, which stops itself after 1.6 s and restores the
             // label.
-            var t = new System.Windows.Forms.Timer { Interval = 1600 };
+            var t = new Timer { Interval = 1600 };
             t.Tick += (s, e) => { t.Stop(); uygula.Text = "Uygula"; uygula.Invalidate(); };
             t.Start();
         }
