@@ -189,11 +189,11 @@ internal static class YaziTemasi {
         s.Append("   Ayarlara, profil kısmına, açılır kartlara ve sunucu listesine dokunmaz; kullanıcı adları kendi fontunda kalır. */\n\n");
         if (aile != "") {
             // The chosen family comes first. The rest are fallbacks if it does not load.
-            var gitim = "\"" + aile + "\", \"gg sans\", \"Noto Sans\", \"Helvetica Neue\", Helvetica, Arial, sans-serif";
+            var aileler = "\"" + aile + "\", \"gg sans\", \"Noto Sans\", \"Helvetica Neue\", Helvetica, Arial, sans-serif";
             s.Append(g("")).Append(" {\n");
-            s.Append("  --font-primary: ").Append(gitim).Append(" !important;\n");
-            s.Append("  --font-display: ").Append(gitim).Append(" !important;\n");
-            s.Append("  --font-headline: ").Append(gitim).Append(" !important;\n}\n");
+            s.Append("  --font-primary: ").Append(aileler).Append(" !important;\n");
+            s.Append("  --font-display: ").Append(aileler).Append(" !important;\n");
+            s.Append("  --font-headline: ").Append(aileler).Append(" !important;\n}\n");
             s.Append("\n/* Kullanıcı adları kendi fontunda (ad stili seçenlerin fontu Discord'un kendi kuralıyla gelir) */\n");
             s.Append(":is(nav[class^=\"container_\"], nav[class*=\"privateChannels_\"], [class^=\"page_\"])");
             s.Append(" :is([class*=\"username_\"]:not([class*=\"dnsFont_\"]), [class*=\"nameAndDecorators_\"]) {\n");
@@ -202,11 +202,11 @@ internal static class YaziTemasi {
                 .Append(" !important;\n}\n");
         }
         if (mesajAile != "") {
-            var gitim = "\"" + mesajAile + "\", \"gg sans\", \"Noto Sans\", \"Helvetica Neue\", Helvetica, Arial, sans-serif";
+            var aileler = "\"" + mesajAile + "\", \"gg sans\", \"Noto Sans\", \"Helvetica Neue\", Helvetica, Arial, sans-serif";
             s.Append("\n/* Mesaj fontu: mesajlar ve embed'ler */\n");
             s.Append(":is([class*=\"messageContent_\"], [class*=\"markup_\"], [class*=\"embedTitle_\"], [class*=\"embedDescription_\"]");
             s.Append(", [class*=\"embedFieldName_\"], [class*=\"embedFieldValue_\"], [class*=\"embedFooterText_\"], [class*=\"repliedTextContent_\"]) {\n");
-            s.Append("  font-family: ").Append(gitim).Append(" !important;\n}\n");
+            s.Append("  font-family: ").Append(aileler).Append(" !important;\n}\n");
         }
         if (renk != "") {
             // 100 or more gives the plain color. r(62) with #ff7eb6 gives "color-mix(in srgb,
