@@ -1,3 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Text;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web.Script.Serialization;
+
 // Discord yazı fontu (Fontlar sayfası): seçilen font ve yazı rengi bir Vencord tema dosyasına yazılır.
 internal static class YaziTemasi {
     public const string Dosya = "quaranix-yazi.theme.css";
@@ -7,7 +19,7 @@ internal static class YaziTemasi {
     /// </summary>
     private static bool yuklendi;
 
-    private static string AyarYolu { get { return System.IO.Path.Combine(Yol.Cf, "discord-yazi.json"); } }
+    private static string AyarYolu { get { return Path.Combine(Yol.Cf, "discord-yazi.json"); } }
 
     public static void Yukle() {
         if (yuklendi) return;
@@ -15,8 +27,8 @@ internal static class YaziTemasi {
         try {
             // A missing file or JSON that does not parse leaves every setting at "", which means
             // the client's own font and color.
-            if (!System.IO.File.Exists(AyarYolu)) return;
-            var d = Veri.Json(System.IO.File.ReadAllText(AyarYolu));
+            if (!File.Exists(AyarYolu)) return;
+            var d = Veri.Json(File.ReadAllText(AyarYolu));
             if (d == null) return;
             Font = Veri.S(d, "font");
             Renk = Veri.S(d, "renk");
@@ -29,41 +41,40 @@ internal static class YaziTemasi {
     /// <summary>
     /// Only lowercase hex passes, so callers lowercase first. Null counts as "".
     /// </summary>
-    private static bool GecerliRenk(string r) { return System.Text.RegularExpressions.Regex.IsMatch(r ?? "", "^#[0-9a-f]{6}$"); }
+    private static bool GecerliRenk(string r) { return Regex.IsMatch(r ?? "", "^#[0-9a-f]{6}$"); }
 
     // Aile adı CSS'e girdiği için sıkı denetlenir.
-    private static bool GecerliAile(string a) { return System.Text.RegularExpressions.Regex.IsMatch(a ?? "", "^[A-Za-z0-9 ]{1,30}$"); }
+    private static bool GecerliAile(string a) { return Regex.IsMatch(a ?? "", "^[A-Za-z0-9 ]{1,30}$"); }
 
-    private static string FontKlasoru { get { return System.IO.Path.Combine(Yol.Cf, "fontlar"); } }
+    private static string FontKlasoru { get { return Path.Combine(Yol.Cf, "fontlar"); } }
 
     // Bilgisayardan eklenen fontlar.
-    public static System.Collections.Generic.List<string> YerelFontlar() {
+    public static List<string> YerelFontlar() {
         try {
             // Returns file names only, filtered by font extension without regard to case and
             // sorted by name. Any I/O error gives an empty list.
-            return System.IO.Directory.Exists(FontKlasoru)
-                ? System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(
-                    System.Linq.Enumerable.Where(System.IO.Directory.GetFiles(FontKlasoru), f =>
-                        System.Text.RegularExpressions.Regex.IsMatch(f, @"\.(ttf|otf|woff2?)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant)),
-                    System.IO.Path.GetFileName), x => x))
-                : new System.Collections.Generic.List<string>();
-        } catch { return new System.Collections.Generic.List<string>(); }
+            return Directory.Exists(FontKlasoru)
+                ? Directory.GetFiles(FontKlasoru).Where(f =>
+                        Regex.IsMatch(f, @"\.(ttf|otf|woff2?)$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
+                    .Select(Path.GetFileName).OrderBy(x => x).ToList()
+                : new List<string>();
+        } catch { return new List<string>(); }
     }
 
     // Font dosyasını font klasörüne kopyalar; dönen dosya adı "yerel:" kimliği oluyor.
     public static string YerelFontEkle(string dosya) {
-        var fi = new System.IO.FileInfo(dosya);
+        var fi = new FileInfo(dosya);
         // The limit is 4 * 1024 * 1024 = 4194304 bytes. FileInfo.Length throws if the file does
         // not exist.
-        if (fi.Length > 4 * 1024 * 1024L) throw new System.Exception("Font dosyası çok büyük (en fazla 4 MB).");
+        if (fi.Length > 4 * 1024 * 1024L) throw new Exception("Font dosyası çok büyük (en fazla 4 MB).");
         // "My Font (Bold).TTF" becomes "My_Font_Bold" + ".ttf". A later import with the same
         // cleaned name replaces the earlier file.
-        var ad = System.Text.RegularExpressions.Regex.Replace(
-            System.IO.Path.GetFileNameWithoutExtension(dosya), "[^A-Za-z0-9_-]+", "_").Trim('_');
+        var ad = Regex.Replace(
+            Path.GetFileNameWithoutExtension(dosya), "[^A-Za-z0-9_-]+", "_").Trim('_');
         if (ad == "") ad = "font";
         ad += fi.Extension.ToLowerInvariant();
-        System.IO.Directory.CreateDirectory(FontKlasoru);
-        System.IO.File.Copy(dosya, System.IO.Path.Combine(FontKlasoru, ad), true);
+        Directory.CreateDirectory(FontKlasoru);
+        File.Copy(dosya, Path.Combine(FontKlasoru, ad), true);
         return ad;
     }
 
@@ -76,27 +87,27 @@ internal static class YaziTemasi {
         if (string.IsNullOrEmpty(font)) return "";
         if (font.StartsWith("yerel:")) {
             // Yerel dosya CSS'e data URL olarak gömülür.
-            var dosya = System.IO.Path.GetFileName(font.Substring(6));
-            var yol = System.IO.Path.Combine(FontKlasoru, dosya);
-            if (!System.IO.File.Exists(yol)) return "";
-            var uz = System.IO.Path.GetExtension(dosya).ToLowerInvariant().TrimStart('.');
+            var dosya = Path.GetFileName(font.Substring(6));
+            var yol = Path.Combine(FontKlasoru, dosya);
+            if (!File.Exists(yol)) return "";
+            var uz = Path.GetExtension(dosya).ToLowerInvariant().TrimStart('.');
             // "My_Font_Bold.ttf" gives "CF Yerel My Font Bold". It is cut to 30 characters, the
             // same bound GecerliAile applies.
-            aile = "CF Yerel " + System.Text.RegularExpressions.Regex.Replace(
-                System.IO.Path.GetFileNameWithoutExtension(dosya), "[^A-Za-z0-9 ]+", " ").Trim();
+            aile = "CF Yerel " + Regex.Replace(
+                Path.GetFileNameWithoutExtension(dosya), "[^A-Za-z0-9 ]+", " ").Trim();
             if (aile.Length > 30) aile = aile.Substring(0, 30).Trim();
             // The whole file is inlined, so a 4 MB font adds about 5.6 MB of base64 to the CSS.
             // The MIME subtype is the extension, e.g. font/woff2.
             return "@font-face { font-family: \"" + aile + "\"; src: url(data:font/"
-                + (uz == "otf" ? "otf" : uz) + ";base64," + System.Convert.ToBase64String(System.IO.File.ReadAllBytes(yol))
+                + uz + ";base64," + Convert.ToBase64String(File.ReadAllBytes(yol))
                 + "); font-display: swap; }\n";
         }
         // Catalog ids carry the "dcf:" prefix, while the stored font is the id without it.
-        var f = System.Linq.Enumerable.FirstOrDefault(Veri.DiscordFontlar, o => o.Id == "dcf:" + font);
+        var f = Veri.DiscordFontlar.FirstOrDefault(o => o.Id == "dcf:" + font);
         if (f == null || !GecerliAile(f.Aile)) return "";
         aile = f.Aile;
         // Adres CSS'e girdiği için yalnız Google Fonts css2 biçimi @import edilir.
-        if (!string.IsNullOrEmpty(f.Dosya) && System.Text.RegularExpressions.Regex.IsMatch(f.Dosya,
+        if (!string.IsNullOrEmpty(f.Dosya) && Regex.IsMatch(f.Dosya,
             @"^https://fonts\.googleapis\.com/css2\?family=[A-Za-z0-9+:;@,.&=]+$"))
             return "@import url(\"" + f.Dosya + "\");\n";
         // A catalog font without an accepted address still returns its family, so the CSS names it
@@ -110,10 +121,10 @@ internal static class YaziTemasi {
     /// </summary>
     public static string Ozet() {
         Yukle();
-        var secili = System.Linq.Enumerable.FirstOrDefault(Veri.DiscordFontlar, o => o.Id == "dcf:" + Font);
-        string f = Font.StartsWith("yerel:") ? System.IO.Path.GetFileNameWithoutExtension(Font.Substring(6))
+        var secili = Veri.DiscordFontlar.FirstOrDefault(o => o.Id == "dcf:" + Font);
+        string f = Font.StartsWith("yerel:") ? Path.GetFileNameWithoutExtension(Font.Substring(6))
             : Font == "" || secili == null ? "Discord'un fontu" : secili.Ad;
-        var r = System.Linq.Enumerable.FirstOrDefault(Renkler, x => x[1] == Renk);
+        var r = Renkler.FirstOrDefault(x => x[1] == Renk);
         return f + " · " + (Renk == "" ? "kendi rengi" : r != null ? r[0].ToLowerInvariant() : "özel renk");
     }
 
@@ -144,21 +155,21 @@ internal static class YaziTemasi {
         // message font's @import goes first.
         if (on != mesajOn) on = mesajOn.StartsWith("@import") ? mesajOn + on : on + mesajOn; // aynı önek iki kez yazılmasın
         Font = font; Renk = renk;
-        System.IO.Directory.CreateDirectory(Yol.Cf);
+        Directory.CreateDirectory(Yol.Cf);
         // Settings are saved even when every value has been normalised to "".
-        System.IO.File.WriteAllText(AyarYolu, new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(
-            new System.Collections.Generic.Dictionary<string, object> { { "font", Font }, { "renk", Renk }, { "mesaj_font", MesajFont } }));
+        File.WriteAllText(AyarYolu, new JavaScriptSerializer().Serialize(
+            new Dictionary<string, object> { { "font", Font }, { "renk", Renk }, { "mesaj_font", MesajFont } }));
 
         // The theme file is written only when there is something to apply. Otherwise the file is
         // left in place and only switched off below.
         bool acik = aile != "" || renk != "" || mesajAile != "";
         if (acik) {
-            System.IO.Directory.CreateDirectory(VencordY.TemaKlasoru);
-            var y = System.IO.Path.Combine(VencordY.TemaKlasoru, Dosya);
+            Directory.CreateDirectory(VencordY.TemaKlasoru);
+            var y = Path.Combine(VencordY.TemaKlasoru, Dosya);
             var css = on + Css(aile, renk, mesajAile);
             // İçerik aynıysa dosyaya yazılmaz
-            if (!System.IO.File.Exists(y) || System.IO.File.ReadAllText(y) != css)
-                System.IO.File.WriteAllText(y, css, new System.Text.UTF8Encoding(false));
+            if (!File.Exists(y) || File.ReadAllText(y) != css)
+                File.WriteAllText(y, css, new UTF8Encoding(false));
         }
         // The theme is toggled only when its state differs from acik.
         if (VencordY.TemaAcik(Dosya) != acik) VencordY.TemaDegistir(Dosya, acik);
@@ -178,12 +189,12 @@ internal static class YaziTemasi {
     public static string Css(string aile, string renk, string mesajAile) {
         // The prefix goes in front of both selectors. This sets the variables on the three regions
         // and on any theme-class element inside them.
-        System.Func<string, string> g = on => on + ":is(nav[class^=\"container_\"], nav[class*=\"privateChannels_\"], [class^=\"page_\"]),\n"
+        Func<string, string> g = on => on + ":is(nav[class^=\"container_\"], nav[class*=\"privateChannels_\"], [class^=\"page_\"]),\n"
             + on + ":is(nav[class^=\"container_\"], nav[class*=\"privateChannels_\"], [class^=\"page_\"]) :is(.theme-dark, .theme-darker, .theme-midnight, .theme-light)";
         // With a dark text color, the color rule and the light backgrounds below apply only when
         // body has data-quaranix-tema.
         bool koyu = renk != "" && Koyu(renk);
-        var s = new System.Text.StringBuilder();
+        var s = new StringBuilder();
         s.Append("/**\n * @name QuaraNix Yazı Fontu\n * @description QuaraNix'in Fontlar sayfasında seçilen font ve yazı rengi.\n * @author QuaraNix\n */\n");
         s.Append("/* Bu dosyayı QuaraNix yazar (Discord · Fontlar); elle yapılan değişiklik bir sonraki seçimde kaybolur.\n");
         s.Append("   Ayarlara, profil kısmına, açılır kartlara ve sunucu listesine dokunmaz; kullanıcı adları kendi fontunda kalır. */\n\n");
@@ -211,7 +222,7 @@ internal static class YaziTemasi {
         if (renk != "") {
             // 100 or more gives the plain color. r(62) with #ff7eb6 gives "color-mix(in srgb,
             // #ff7eb6 62%, transparent)".
-            System.Func<int, string> r = y => y >= 100 ? renk : "color-mix(in srgb, " + renk + " " + y + "%, transparent)";
+            Func<int, string> r = y => y >= 100 ? renk : "color-mix(in srgb, " + renk + " " + y + "%, transparent)";
             // Tam renkte yazılan değişkenler
             string[] tam = { "--text-default", "--text-normal", "--text-strong", "--header-primary",
                 "--interactive-text-hover", "--interactive-text-active",
@@ -247,7 +258,7 @@ internal static class YaziTemasi {
     // QuaraNix site teması dosyası var mı.
     public static bool TemaVar {
         // Any error while building the path or checking it reports false.
-        get { try { return System.IO.File.Exists(System.IO.Path.Combine(VencordY.TemaKlasoru, VencordY.SiteTemaDosyasi("quaranix"))); } catch { return false; } }
+        get { try { return File.Exists(Path.Combine(VencordY.TemaKlasoru, VencordY.SiteTemaDosyasi("quaranix"))); } catch { return false; } }
     }
 
     public static bool KoyuMu(string renk) { return renk != "" && Koyu(renk); }
@@ -274,76 +285,75 @@ internal static class YaziTemasi {
 // css2 yanıtında 400 ağırlığı varsa o, yoksa ilk blok kullanılır.
 internal static class GoogleFontOnizleme {
     // Önizleme yüklendiğinde haber verilir.
-    public static System.Action Yuklendi;
+    public static Action Yuklendi;
 
     /// <summary>
     /// Keyed by preview name. istendi makes each id download at most once per process, and a failed
     /// attempt is not retried.
     /// </summary>
-    private static readonly System.Collections.Generic.Dictionary<string, System.Drawing.FontFamily> aileler
-        = new System.Collections.Generic.Dictionary<string, System.Drawing.FontFamily>();
-    private static readonly System.Collections.Generic.HashSet<string> istendi
-        = new System.Collections.Generic.HashSet<string>();
+    private static readonly Dictionary<string, FontFamily> aileler
+        = new Dictionary<string, FontFamily>();
+    private static readonly HashSet<string> istendi
+        = new HashSet<string>();
     // FontFamily nesneleri geçerli kalsın diye koleksiyonlar süreç boyunca tutulur.
-    private static readonly System.Collections.Generic.List<System.Drawing.Text.PrivateFontCollection> koleksiyonlar
-        = new System.Collections.Generic.List<System.Drawing.Text.PrivateFontCollection>();
+    private static readonly List<PrivateFontCollection> koleksiyonlar
+        = new List<PrivateFontCollection>();
     // Aynı anda en çok üç font indirilir.
-    private static readonly System.Threading.Semaphore sira = new System.Threading.Semaphore(3, 3);
+    private static readonly Semaphore sira = new Semaphore(3, 3);
 
-    private static string Klasor { get { return System.IO.Path.Combine(Yol.Cf, "font-onbellek"); } }
+    private static string Klasor { get { return Path.Combine(Yol.Cf, "font-onbellek"); } }
 
     // Önizleme henüz yoksa null döner ve indirme arkada başlar.
-    public static System.Drawing.FontFamily Al(KatalogOge o) {
+    public static FontFamily Al(KatalogOge o) {
         if (o == null || string.IsNullOrEmpty(o.Dosya)) return null;
         string id = Veri.OnizlemeAdi(o.Id);
         lock (aileler) {
-            System.Drawing.FontFamily f;
+            FontFamily f;
             if (aileler.TryGetValue(id, out f)) return f;
             // Add returns false once the id has been requested, so callers get null until the
             // family is ready.
             if (!istendi.Add(id)) return null;
         }
         var css = o.Dosya;
-        System.Threading.ThreadPool.QueueUserWorkItem(_ => {
+        ThreadPool.QueueUserWorkItem(_ => {
             // WaitOne sits outside the try, so Release in finally always pairs with a slot
             // actually taken.
             sira.WaitOne();
             try {
-                string yol = System.IO.Path.Combine(Klasor, id + ".ttf");
-                if (!System.IO.File.Exists(yol)) {
+                string yol = Path.Combine(Klasor, id + ".ttf");
+                if (!File.Exists(yol)) {
                     // Yalnız Google Fonts css2 adresleri indirilir.
-                    if (!System.Text.RegularExpressions.Regex.IsMatch(css,
+                    if (!Regex.IsMatch(css,
                         @"^https://fonts\.googleapis\.com/css2\?family=[A-Za-z0-9+:;@,.&=]+$")) return;
                     string bloklar;
-                    using (var c = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }) {
+                    using (var c = new WebClient { Encoding = Encoding.UTF8 }) {
                         c.Headers["User-Agent"] = "QuaraNix";
                         bloklar = c.DownloadString(css);
                     }
                     // Each match holds a weight and a fonts.gstatic.com .ttf address. The lazy
                     // [^}]*? keeps a match inside one @font-face block.
-                    var eslesmeler = System.Text.RegularExpressions.Regex.Matches(bloklar,
+                    var eslesmeler = Regex.Matches(bloklar,
                         @"font-weight:\s*(\d+);[^}]*?src:\s*url\((https://fonts\.gstatic\.com/[A-Za-z0-9/_.\-]+\.ttf)\)");
                     if (eslesmeler.Count == 0) return;
                     // Weight 400 is preferred. If there is none, the first block is used.
-                    var m = System.Linq.Enumerable.FirstOrDefault(
-                        System.Linq.Enumerable.Cast<System.Text.RegularExpressions.Match>(eslesmeler),
-                        x => x.Groups[1].Value == "400") ?? eslesmeler[0];
+                    var m = eslesmeler.Cast<Match>()
+                        .FirstOrDefault(x => x.Groups[1].Value == "400") ?? eslesmeler[0];
                     byte[] bayt;
-                    using (var c = new System.Net.WebClient()) {
+                    using (var c = new WebClient()) {
                         c.Headers["User-Agent"] = "QuaraNix";
                         bayt = c.DownloadData(m.Groups[2].Value);
                     }
                     // Accepts only 1000 bytes up to 4 MB.
                     if (bayt.Length < 1000 || bayt.Length > 4 * 1024 * 1024) return;
-                    System.IO.Directory.CreateDirectory(Klasor);
+                    Directory.CreateDirectory(Klasor);
                     var gecici = yol + ".tmp"; // yarım dosya kalmasın
-                    System.IO.File.WriteAllBytes(gecici, bayt);
+                    File.WriteAllBytes(gecici, bayt);
                     // The target is deleted first because File.Move throws when the destination
                     // exists.
-                    if (System.IO.File.Exists(yol)) System.IO.File.Delete(yol);
-                    System.IO.File.Move(gecici, yol);
+                    if (File.Exists(yol)) File.Delete(yol);
+                    File.Move(gecici, yol);
                 }
-                var kol = new System.Drawing.Text.PrivateFontCollection();
+                var kol = new PrivateFontCollection();
                 kol.AddFontFile(yol);
                 if (kol.Families.Length == 0) return;
                 // This is done under the same lock Al reads with, since it runs on a pool thread.
