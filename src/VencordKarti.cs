@@ -70,11 +70,11 @@ class VencordKarti : Blok
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        Graphics a = e.Graphics;
-        a.Clear(R.Zemin);
-        R.Kutu(a, new RectangleF(0.5f, 0.5f, Width - 1, Height - 1), 14, R.Kart, R.Kenar);
-        R.LogoCiz(a, "discord", new Rectangle(24, 18, 30, 30), false);
-        R.Yaz(a, "QuaraNix Discord", R.Y(15, true), new Rectangle(64, 18, Width - 88, 32),
+        Graphics g = e.Graphics;
+        g.Clear(R.Zemin);
+        R.Kutu(g, new RectangleF(0.5f, 0.5f, Width - 1, Height - 1), 14, R.Kart, R.Kenar);
+        R.LogoCiz(g, "discord", new Rectangle(24, 18, 30, 30), false);
+        R.Yaz(g, "QuaraNix Discord", R.Y(15, true), new Rectangle(64, 18, Width - 88, 32),
             R.Metin, TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 
         string durum;
@@ -86,11 +86,11 @@ class VencordKarti : Blok
         else if (VencordY.Bekliyor) { durum = "Kurulu · bazı değişiklikler Discord yeniden başlayınca uygulanır"; renk = R.Sari; }
         else { durum = VencordY.KopruCanli ? "Kurulu · Discord açık, değişiklikler anında uygulanıyor" : "Kurulu"; renk = R.Yesil; }
         using (SolidBrush f = new SolidBrush(renk))
-        { a.SmoothingMode = SmoothingMode.AntiAlias; a.FillEllipse(f, 24, 61, 9, 9); }
-        R.Yaz(a, durum, R.Y(10.5f, true), new Rectangle(42, 56, Width - 66, 22),
+        { g.SmoothingMode = SmoothingMode.AntiAlias; g.FillEllipse(f, 24, 61, 9, 9); }
+        R.Yaz(g, durum, R.Y(10.5f, true), new Rectangle(42, 56, Width - 66, 22),
             renk, TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 
-        R.Yaz(a, "QuaraNix'in kendi Discord köprüsü: eklenti, tema ve yazı fontları Discord'u kapatmadan uygulanır. " +
+        R.Yaz(g, "QuaraNix'in kendi Discord köprüsü: eklenti, tema ve yazı fontları Discord'u kapatmadan uygulanır. " +
             "Discord'un kendi dosyaları değiştirilmez; başka bir istemci (Vencord vb.) kullanılmaz.",
             R.Y(10, false),
             new Rectangle(24, 84, Width - 48, 40), R.Ikincil, TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding);
