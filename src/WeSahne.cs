@@ -241,17 +241,17 @@ static class WeSahne
         // With bit 8 set, four 32-bit bone indices start at this offset and four float weights
         // follow 16 bytes later.
         int kem = 12 + ((desen & 2) != 0 ? 12 : 0) + ((desen & 4) != 0 ? 16 : 0);
-        for (int k2 = 0; k2 < say; k2++)
+        for (int i = 0; i < say; i++)
         {
-            int v = c + k2 * d;
-            k.X[k2] = BitConverter.ToSingle(m, v); k.Y[k2] = BitConverter.ToSingle(m, v + 4);
-            k.U[k2] = BitConverter.ToSingle(m, v + d - 8); k.V[k2] = BitConverter.ToSingle(m, v + d - 4);
+            int v = c + i * d;
+            k.X[i] = BitConverter.ToSingle(m, v); k.Y[i] = BitConverter.ToSingle(m, v + 4);
+            k.U[i] = BitConverter.ToSingle(m, v + d - 8); k.V[i] = BitConverter.ToSingle(m, v + d - 4);
             if ((desen & 8) != 0) for (int kk = 0; kk < 4; kk++)
                 {
-                    k.KemNo[k2 * 4 + kk] = (byte)Math.Min(255, BitConverter.ToUInt32(m, v + kem + kk * 4));
-                    k.Agir[k2 * 4 + kk] = BitConverter.ToSingle(m, v + kem + 16 + kk * 4);
+                    k.KemNo[i * 4 + kk] = (byte)Math.Min(255, BitConverter.ToUInt32(m, v + kem + kk * 4));
+                    k.Agir[i * 4 + kk] = BitConverter.ToSingle(m, v + kem + 16 + kk * 4);
                 }
-            else k.Agir[k2 * 4] = 1f;
+            else k.Agir[i * 4] = 1f;
         }
         c += vb;
         // İndis dizisi
@@ -260,7 +260,7 @@ static class WeSahne
         k.I = new ushort[ib / 2];
         // Any index at or past the vertex count rejects the whole model, so drawing can index the
         // vertex arrays unchecked. An odd trailing byte is ignored.
-        for (int k2 = 0; k2 < k.I.Length; k2++) { k.I[k2] = BitConverter.ToUInt16(m, c + k2 * 2); if (k.I[k2] >= say) return null; }
+        for (int i = 0; i < k.I.Length; i++) { k.I[i] = BitConverter.ToUInt16(m, c + i * 2); if (k.I[i] >= say) return null; }
         c += ib;
         // Kemikler
         int mdls = Etiket(m, "MDLS", c); if (mdls < 0) return k;
@@ -332,8 +332,8 @@ static class WeSahne
         if (mda >= 0 && k.Yerel.Length > 0)
         {
             int a = mda + 13;
-            int replay = BitConverter.ToInt32(m, a); a += 4;
-            for (int seq = 0; seq < replay && seq < 64; seq++)
+            int diziSay = BitConverter.ToInt32(m, a); a += 4;
+            for (int seq = 0; seq < diziSay && seq < 64; seq++)
             {
                 int mdlt = -1, kfi = 0, no = 0;
                 // Looks within 16 KB for a sequence header. It needs a positive id, a zero int and
@@ -489,14 +489,14 @@ static class WeSahne
         // matrix per bone.
         if (durus != null && durus != k.BagDunya && durus.Length == k.BagDunya.Length) KuklaDeri(k, durus, sx, sy);
         else { Array.Copy(k.X, sx, n); Array.Copy(k.Y, sy, n); }
-        float minx = float.MaxValue, miny = float.MaxValue, mx2 = float.MinValue, my2 = float.MinValue;
+        float minx = float.MaxValue, miny = float.MaxValue, maxx = float.MinValue, maxy = float.MinValue;
         for (int v = 0; v < n; v++)
         {
             var p = donustur(sx[v], sy[v]); ox[v] = p.X; oy[v] = p.Y;
-            minx = Math.Min(minx, p.X); miny = Math.Min(miny, p.Y); mx2 = Math.Max(mx2, p.X); my2 = Math.Max(my2, p.Y);
+            minx = Math.Min(minx, p.X); miny = Math.Min(miny, p.Y); maxx = Math.Max(maxx, p.X); maxy = Math.Max(maxy, p.Y);
         }
         int x0 = Math.Max(0, (int)Math.Floor(minx)), y0 = Math.Max(0, (int)Math.Floor(miny));
-        int x1 = Math.Min(W, (int)Math.Ceiling(mx2) + 1), y1 = Math.Min(H, (int)Math.Ceiling(my2) + 1);
+        int x1 = Math.Min(W, (int)Math.Ceiling(maxx) + 1), y1 = Math.Min(H, (int)Math.Ceiling(maxy) + 1);
         // A mesh wholly outside the canvas draws nothing.
         if (x1 <= x0 || y1 <= y0) return 0;
         int cw = x1 - x0, ch = y1 - y0;
@@ -538,14 +538,14 @@ static class WeSahne
                     float a0 = 0, r0 = 0, g0 = 0, b0 = 0;
                     // Colours are weighted by alpha so fully transparent texels add no colour at
                     // edges. a0 ends as the filtered alpha on a 0..255 scale.
-                    Action<int, float> branym = (c0, w) => { float aa = ((c0 >> 24) & 0xFF) * w; a0 += aa; r0 += ((c0 >> 16) & 0xFF) * aa; g0 += ((c0 >> 8) & 0xFF) * aa; b0 += (c0 & 0xFF) * aa; };
-                    branym(tp[ty * texW + tx], (1 - dx) * (1 - dy)); branym(tp[ty * texW + tx1], dx * (1 - dy)); branym(tp[ty1 * texW + tx], (1 - dx) * dy); branym(tp[ty1 * texW + tx1], dx * dy);
+                    Action<int, float> topla = (c0, w) => { float aa = ((c0 >> 24) & 0xFF) * w; a0 += aa; r0 += ((c0 >> 16) & 0xFF) * aa; g0 += ((c0 >> 8) & 0xFF) * aa; b0 += (c0 & 0xFF) * aa; };
+                    topla(tp[ty * texW + tx], (1 - dx) * (1 - dy)); topla(tp[ty * texW + tx1], dx * (1 - dy)); topla(tp[ty1 * texW + tx], (1 - dx) * dy); topla(tp[ty1 * texW + tx1], dx * dy);
                     if (a0 < 0.5f) continue;
                     float pr = r0 / a0, pg = g0 / a0, pb = b0 / a0, pa = a0 / 255f;
                     int ri = py * cw + px, dik = raster[ri];
-                    float da2 = ((dik >> 24) & 0xFF) / 255f, oa = pa + da2 * (1 - pa);
+                    float da = ((dik >> 24) & 0xFF) / 255f, oa = pa + da * (1 - pa);
                     if (oa <= 0) continue;
-                    float orr = (pr * pa + ((dik >> 16) & 0xFF) * da2 * (1 - pa)) / oa, og = (pg * pa + ((dik >> 8) & 0xFF) * da2 * (1 - pa)) / oa, ob = (pb * pa + (dik & 0xFF) * da2 * (1 - pa)) / oa;
+                    float orr = (pr * pa + ((dik >> 16) & 0xFF) * da * (1 - pa)) / oa, og = (pg * pa + ((dik >> 8) & 0xFF) * da * (1 - pa)) / oa, ob = (pb * pa + (dik & 0xFF) * da * (1 - pa)) / oa;
                     raster[ri] = ((int)Math.Round(oa * 255) << 24) | ((int)orr << 16) | ((int)og << 8) | (int)ob;
                 }
         }
@@ -663,8 +663,8 @@ static class WeSahne
                     Doku d = DokuOku(tb, 0, tb.Length);
                     if (d == null || (d.Bayrak & 4) != 0) continue;               // video tabanlı atla
                     // Toplamalı karışımlı katmanlar atlanır.
-                    string bir = p0.ContainsKey("blending") ? Convert.ToString(p0["blending"]) : "";
-                    if (bir.StartsWith("additive", StringComparison.OrdinalIgnoreCase)) continue; // parlama/aura katmanları
+                    string karisim = p0.ContainsKey("blending") ? Convert.ToString(p0["blending"]) : "";
+                    if (karisim.StartsWith("additive", StringComparison.OrdinalIgnoreCase)) continue; // parlama/aura katmanları
                     double op = Opaklik(o);
                     if (op < 0.03) continue;
 
@@ -673,11 +673,11 @@ static class WeSahne
                     var k = kuklasi(o);
                     if (k != null)
                     {
-                        using (Bitmap yun = Gorsel(d))
+                        using (Bitmap bmp = Gorsel(d))
                         {
                             // Vertices map through the object's position and scale. y is then
                             // flipped against the frame height because bitmap y grows downward.
-                            dolgu += KuklaCiz(g, k, KuklaDurus(k, o), yun, (vx, vy) => new PointF((float)((b[0] + vx * b[2]) * oran), (float)((oh - (b[1] + vy * b[3])) * oran)), (float)op, W, H);
+                            dolgu += KuklaCiz(g, k, KuklaDurus(k, o), bmp, (vx, vy) => new PointF((float)((b[0] + vx * b[2]) * oran), (float)((oh - (b[1] + vy * b[3])) * oran)), (float)op, W, H);
                             cizilen++;
                         }
                         continue;
@@ -690,28 +690,28 @@ static class WeSahne
                     // frame area.
                     if (o.ContainsKey("id") && ebeveynler.Contains(Convert.ToString(o["id"])) && Math.Abs(gw * gy) < ow * oh * 0.05) continue;
                     // Opaklık efekti taşıyan nesneler yalnızca çerçevenin büyük kısmını kaplıyorsa çizilir.
-                    object[] fx0 = o.ContainsKey("effects") ? o["effects"] as object[] : null;
-                    if (fx0 != null && fx0.OfType<Dictionary<string, object>>().Any(e2 => e2.ContainsKey("file") && Convert.ToString(e2["file"]).IndexOf("opacity", StringComparison.OrdinalIgnoreCase) >= 0))
+                    object[] efektler = o.ContainsKey("effects") ? o["effects"] as object[] : null;
+                    if (efektler != null && efektler.OfType<Dictionary<string, object>>().Any(ef => ef.ContainsKey("file") && Convert.ToString(ef["file"]).IndexOf("opacity", StringComparison.OrdinalIgnoreCase) >= 0))
                     { if (Math.Abs(gw) < ow * 0.6 || Math.Abs(gy) < oh * 0.6) continue; }
-                    using (Bitmap yun = Gorsel(d))
+                    using (Bitmap bmp = Gorsel(d))
                     {
-                        if (gw < 0) yun.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                        if (gw < 0) bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);
                         // Rotating 180 degrees and then flipping on X amounts to a vertical flip,
                         // so a negative Y scale mirrors the image top to bottom.
-                        if (gy < 0) yun.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        if (gy < 0) bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
                         double cx = b[0] * oran, cy = (oh - b[1]) * oran, dw = Math.Abs(gw) * oran, dh = Math.Abs(gy) * oran;
                         Rectangle hedef = new Rectangle((int)Math.Round(cx - dw / 2), (int)Math.Round(cy - dh / 2), (int)Math.Round(dw), (int)Math.Round(dh));
                         double[] renk = o.ContainsKey("color") ? Sayilar(o["color"]) : null;
                         // Tint applies only when some channel is below 0.99; Matrix00 to Matrix22
                         // multiply red, green and blue.
                         bool rengeli = renk != null && renk.Length >= 3 && (renk[0] < 0.99 || renk[1] < 0.99 || renk[2] < 0.99);
-                        if (op >= 0.99 && !rengeli) g.DrawImage(yun, hedef);
+                        if (op >= 0.99 && !rengeli) g.DrawImage(bmp, hedef);
                         else using (System.Drawing.Imaging.ImageAttributes ia = new System.Drawing.Imaging.ImageAttributes())
                             {
                                 System.Drawing.Imaging.ColorMatrix cm = new System.Drawing.Imaging.ColorMatrix(); cm.Matrix33 = (float)op;
                                 if (rengeli) { cm.Matrix00 = (float)renk[0]; cm.Matrix11 = (float)renk[1]; cm.Matrix22 = (float)renk[2]; }
                                 ia.SetColorMatrix(cm);
-                                g.DrawImage(yun, hedef, 0, 0, yun.Width, yun.Height, GraphicsUnit.Pixel, ia);
+                                g.DrawImage(bmp, hedef, 0, 0, bmp.Width, bmp.Height, GraphicsUnit.Pixel, ia);
                             }
                         RectangleF kes = RectangleF.Intersect(new RectangleF(0, 0, W, H), hedef);
                         // Coverage counts the on-canvas part of the destination rectangle,
@@ -741,18 +741,18 @@ static class WeSahne
         // The container version decides which fields follow. Version 2 and up adds a compressed
         // flag and unpacked size, 3 and up a format code, and 4 a field that must be zero. Only
         // the first entry's data is read.
-        int s = q + 28, say = cs(s) == "TEXB0001" ? 1 : cs(s) == "TEXB0002" ? 2 : cs(s) == "TEXB0003" ? 3 : cs(s) == "TEXB0004" ? 4 : 0; s += 9;
-        if (say == 0) return null;
+        int s = q + 28, surum = cs(s) == "TEXB0001" ? 1 : cs(s) == "TEXB0002" ? 2 : cs(s) == "TEXB0003" ? 3 : cs(s) == "TEXB0004" ? 4 : 0; s += 9;
+        if (surum == 0) return null;
         int imaj = BitConverter.ToInt32(b, s); s += 4;
         int fr = -1; // freeimage biçim kodu (-1 = ham)
-        if (say >= 3) { fr = BitConverter.ToInt32(b, s); s += 4; }
-        if (say >= 4) { int ek = BitConverter.ToInt32(b, s); s += 4; if (ek != 0) return null; }
+        if (surum >= 3) { fr = BitConverter.ToInt32(b, s); s += 4; }
+        if (surum >= 4) { int ek = BitConverter.ToInt32(b, s); s += 4; if (ek != 0) return null; }
         if (imaj < 1) return null;
         int x = BitConverter.ToInt32(b, s); s += 4;
         if (x < 1) return null;
         int gen = BitConverter.ToInt32(b, s), yuk = BitConverter.ToInt32(b, s + 4); s += 8;
         bool sikismis = false; int unpackZ = 0;
-        if (say >= 2) { sikismis = BitConverter.ToInt32(b, s) != 0; unpackZ = BitConverter.ToInt32(b, s + 4); s += 8; }
+        if (surum >= 2) { sikismis = BitConverter.ToInt32(b, s) != 0; unpackZ = BitConverter.ToInt32(b, s + 4); s += 8; }
         int bz = BitConverter.ToInt32(b, s); s += 4;
         if (bz <= 0 || s + bz > o + boy) return null;
         if (sikismis && (unpackZ <= 0 || unpackZ > (long)bz * 255)) return null;   // LZ4 en fazla ~255 kat açılır
@@ -773,10 +773,10 @@ static class WeSahne
         while (gp < g.Length)
         {
             int jeton = g[gp++];
-            int token = jeton >> 4;
-            if (token == 15) { int z; do { z = g[gp++]; token += z; } while (z == 255); }
-            if (token > g.Length - gp || token > boy - cp) throw new InvalidDataException("LZ4 verisi bozuk.");
-            Buffer.BlockCopy(g, gp, c, cp, token); gp += token; cp += token;
+            int litBoy = jeton >> 4;
+            if (litBoy == 15) { int z; do { z = g[gp++]; litBoy += z; } while (z == 255); }
+            if (litBoy > g.Length - gp || litBoy > boy - cp) throw new InvalidDataException("LZ4 verisi bozuk.");
+            Buffer.BlockCopy(g, gp, c, cp, litBoy); gp += litBoy; cp += litBoy;
             // The last sequence holds literals only. Any tail left unfilled stays zero.
             if (gp >= g.Length || cp >= boy) break;
             if (gp + 1 >= g.Length) throw new InvalidDataException("LZ4 verisi bozuk.");
