@@ -228,7 +228,7 @@ static class WeSahne
         for (int u = c; u < Math.Min(c + 64, n - 8); u++)
         {
             uint bay = BitConverter.ToUInt32(m, u);   // LE: düşük bayt biçim bayrakları
-            if ((bay & 0xFFFFFF00) == 0x01800000) { desen = bay; c = (int)u + 4; d = 12 + ((desen & 2) != 0 ? 12 : 0) + ((desen & 4) != 0 ? 16 : 0) + ((desen & 8) != 0 ? 32 : 0) + 8; bulundu = true; break; }
+            if ((bay & 0xFFFFFF00) == 0x01800000) { desen = bay; c = u + 4; d = 12 + ((desen & 2) != 0 ? 12 : 0) + ((desen & 4) != 0 ? 16 : 0) + ((desen & 8) != 0 ? 32 : 0) + 8; bulundu = true; break; }
         }
         if (!bulundu) c += 4;
         int vb = BitConverter.ToInt32(m, c); c += 4;
