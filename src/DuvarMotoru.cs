@@ -187,7 +187,7 @@ class DuvarMotoru : ApplicationContext
 	// Durum dosyası: kurulum sayısı, son hata ve ekranların durumu.
 	public static string DurumYolu
 	{
-		get { return System.IO.Path.Combine(Yol.Cf, "duvar_durum.json"); }
+		get { return Path.Combine(Yol.Cf, "duvar_durum.json"); }
 	}
 
 	public static void Calistir()
@@ -200,7 +200,7 @@ class DuvarMotoru : ApplicationContext
 		bool acildi;
 		// The mutex is held for the whole of Application.Run. acildi is false when another process
 		// in this session already owns the name.
-		using (new System.Threading.Mutex(true, MUTEX, out acildi))
+		using (new Mutex(true, MUTEX, out acildi))
 		{
 			if (!acildi) return; // zaten çalışan bir tane var
 			Application.EnableVisualStyles();
@@ -211,7 +211,7 @@ class DuvarMotoru : ApplicationContext
 	{
 		get
 		{
-			try { using (System.Threading.Mutex.OpenExisting(MUTEX)) return true; }
+			try { using (Mutex.OpenExisting(MUTEX)) return true; }
 			catch { return false; }
 		}
 	}
@@ -461,8 +461,7 @@ class DuvarMotoru : ApplicationContext
 			d["ekranlar"] = perdeler.Select(p => new Dictionary<string, object> {
 				{ "kimlik", p.Key }, { "alan", p.Value.Ekran.ToString() },
 				{ "oynuyor", p.Value.Oynuyor }, { "kuruldu", p.Value.Kuruldu } }).ToArray();
-			var s = new System.Web.Script.Serialization.JavaScriptSerializer();
-			string js = s.Serialize(d);
+			string js = new JavaScriptSerializer().Serialize(d);
 			// The serialized text is compared, so an unchanged state causes no disk write.
 			if (js == sonDurum) return;
 			sonDurum = js;
