@@ -224,9 +224,9 @@ internal static class DuvarAyar_Eski
         {
             // The registry values are written before the system call so it applies them. If
             // writing them fails, the call still runs. "10" is the style StilKonum maps to 4.
-            Microsoft.Win32.Registry.SetValue(
+            Registry.SetValue(
                 @"HKEY_CURRENT_USER\Control Panel\Desktop", "WallpaperStyle", "10");
-            Microsoft.Win32.Registry.SetValue(
+            Registry.SetValue(
                 @"HKEY_CURRENT_USER\Control Panel\Desktop", "TileWallpaper", "0");
         }
         catch { }
