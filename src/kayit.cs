@@ -228,7 +228,7 @@ class KayitEkrani : Form
             using (MemoryStream ms = new MemoryStream())
             {
                 if (jpegEnkodeci != null) bmp.Save(ms, jpegEnkodeci, jpegParam);
-                else bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                else bmp.Save(ms, ImageFormat.Jpeg);
                 return ms.ToArray();
             }
         }
