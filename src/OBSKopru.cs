@@ -416,7 +416,7 @@ QPushButton:checked {
 QSlider::handle {
     background-color: var(--primary_light);
 }
-", new System.Text.UTF8Encoding(false));
+", new UTF8Encoding(false));
 
             var ayar = OBSAyar.Oku();
             var etki = OBSMotoru.IniOku(UserIni, "Appearance", "Theme");
