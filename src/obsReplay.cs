@@ -42,8 +42,8 @@ class OBSBaglanti : IDisposable
     {
         using (SHA256 sha = SHA256.Create())
         {
-            string base1 = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(sifre + salt)));
-            return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(base1 + challenge)));
+            string gizli = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(sifre + salt)));
+            return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(gizli + challenge)));
         }
     }
 
