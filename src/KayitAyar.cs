@@ -141,7 +141,7 @@ class AviMjpegYazici : IDisposable {
     struct AviKare { public int Off, Boy; }
 
     public AviMjpegYazici(string yol, int g, int y, int f) {
-        // fps is at least 1, so the division at 425 cannot be by zero. At 15 fps it writes 66666
+        // fps is at least 1, so the division in YazBaslik cannot be by zero. At 15 fps it writes 66666
         // µs.
         genislik = g; yukseklik = y; fps = Math.Max(1, f);
         akis = new FileStream(yol, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
