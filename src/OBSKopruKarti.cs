@@ -50,11 +50,11 @@ class OBSKopruKarti : Blok
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        Graphics a = e.Graphics;
-        a.Clear(R.Zemin);
-        R.Kutu(a, new RectangleF(0.5f, 0.5f, Width - 1, Height - 1), 14, R.Kart, R.Kenar);
-        R.LogoCiz(a, "obs", new Rectangle(24, 18, 30, 30), false);
-        R.Yaz(a, "QuaraNix OBS köprüsü", R.Y(15, true), new Rectangle(64, 18, Width - 88, 32),
+        Graphics g = e.Graphics;
+        g.Clear(R.Zemin);
+        R.Kutu(g, new RectangleF(0.5f, 0.5f, Width - 1, Height - 1), 14, R.Kart, R.Kenar);
+        R.LogoCiz(g, "obs", new Rectangle(24, 18, 30, 30), false);
+        R.Yaz(g, "QuaraNix OBS köprüsü", R.Y(15, true), new Rectangle(64, 18, Width - 88, 32),
             R.Metin, TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 
         string durum;
@@ -63,11 +63,11 @@ class OBSKopruKarti : Blok
         else if (!kurulu) { durum = "Kurulu değil"; renk = R.Sari; }
         else { durum = acik ? "Kurulu · OBS açık" : "Kurulu · OBS kapalı"; renk = R.Yesil; }
         using (SolidBrush f = new SolidBrush(renk))
-        { a.SmoothingMode = SmoothingMode.AntiAlias; a.FillEllipse(f, 24, 61, 9, 9); }
-        R.Yaz(a, durum, R.Y(10.5f, true), new Rectangle(42, 56, Width - 66, 22),
+        { g.SmoothingMode = SmoothingMode.AntiAlias; g.FillEllipse(f, 24, 61, 9, 9); }
+        R.Yaz(g, durum, R.Y(10.5f, true), new Rectangle(42, 56, Width - 66, 22),
             renk, TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 
-        R.Yaz(a, "QuaraNix paneli OBS'nin içine bir dock olarak eklenir ve OBS'ye WebSocket ile bağlanır; " +
+        R.Yaz(g, "QuaraNix paneli OBS'nin içine bir dock olarak eklenir ve OBS'ye WebSocket ile bağlanır; " +
             "OBS'nin koyu teması QuaraNix renklerine geçer. Kaldırınca OBS eski hâline döner.",
             R.Y(10, false),
             new Rectangle(24, 84, Width - 48, 40), R.Ikincil, TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding);
