@@ -42,7 +42,7 @@ class AnaPencere : Form
     /// <summary>
     /// MinValue lets the 60 s test in Goster pass before the first refresh has set a real time.
     /// </summary>
-    private System.DateTime sonSite = System.DateTime.MinValue;
+    private DateTime sonSite = DateTime.MinValue;
     private int siteYenileniyor;
     private string sonGeriYukleme;
     private int girisKaydir;
@@ -90,7 +90,7 @@ class AnaPencere : Form
     public AnaPencere()
     {
         Text = "QuaraNix";
-        try { Icon = Icon.ExtractAssociatedIcon(System.Windows.Forms.Application.ExecutablePath); } catch { }
+        try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch { }
         ShowIcon = false;
         BackColor = R.Zemin;
         ForeColor = R.Metin;
@@ -177,7 +177,7 @@ class AnaPencere : Form
         if (Interlocked.Exchange(ref siteYenileniyor, 1) == 1) return;
         // Stamped when the request starts, so Goster's 60 s throttle counts from the start of the
         // last request, not its end.
-        sonSite = System.DateTime.Now;
+        sonSite = DateTime.Now;
         ThreadPool.QueueUserWorkItem(_ =>
         {
             string hata;
@@ -237,7 +237,7 @@ class AnaPencere : Form
             if (duzenleyiciOncesi != FormWindowState.Maximized) WindowState = FormWindowState.Normal;
         }
         /* Son yenilemeden bu yana bir dakika geçtiyse sayfa değişirken listeyi tazele. */
-        if (k != anahtar && (System.DateTime.Now - sonSite).TotalSeconds > 60)
+        if (k != anahtar && (DateTime.Now - sonSite).TotalSeconds > 60)
             SiteyiYenile();
         // Keeps the scroll position only when the same page is redrawn and an old page exists. Any
         // real navigation starts at the top with the entry slide.
@@ -1951,11 +1951,11 @@ class AnaPencere : Form
             // Started with "--yeniden" from the program folder after the files were replaced. The
             // form exits even if the start fails.
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
-                System.Windows.Forms.Application.ExecutablePath, "--yeniden")
+                Application.ExecutablePath, "--yeniden")
             { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
         }
         catch { }
-        System.Windows.Forms.Application.Exit();
+        Application.Exit();
     }
 
     /// <summary>Pencere kapanırken bekleyen güncellemeyi uygular.</summary>
@@ -2422,7 +2422,7 @@ class AnaPencere : Form
         Ekle(new Bant("Senin görev çubuğun " + boy.Width + " × " + boy.Height + " piksel (en-boy oranı " + oran + ", yaklaşık " + Math.Round((double)boy.Width / boy.Height) + ":1). En net sonuç için bu boyutta ya da iki katı (" + (boy.Width * 2) + " × " + (boy.Height * 2) + ") bir resim kullan. Yapay zekâya çizdirecek ya da internette arayacaksan bu boyutu yaz.",
             R.Vurgu, "Boyutu kopyala", () =>
             {
-                try { System.Windows.Forms.Clipboard.SetText(boy.Width + "x" + boy.Height + " piksel, ultra geniş panoramik görev çubuğu arka planı (en-boy oranı " + oran + ")"); } catch { }
+                try { Clipboard.SetText(boy.Width + "x" + boy.Height + " piksel, ultra geniş panoramik görev çubuğu arka planı (en-boy oranı " + oran + ")"); } catch { }
             }));
         if (resimVar) Ekle(new GorevResimOnizleme(GorevCubugu.ResimDosyasi, boy));
         var resimDugme = resimVar
@@ -2445,12 +2445,12 @@ class AnaPencere : Form
     /// </summary>
     private static int Ebob(int a, int b) { while (b != 0) { int t = a % b; a = b; b = t; } return Math.Max(1, a); }
 
-    private System.Drawing.Image GorevResmiKucuk()
+    private Image GorevResmiKucuk()
     {
         try
         {
-            using (var oncul = new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(GorevCubugu.ResimDosyasi))))
-                return new System.Drawing.Bitmap(oncul, new Size(240, Math.Max(6, 240 * oncul.Height / Math.Max(1, oncul.Width))));
+            using (var oncul = new Bitmap(new MemoryStream(File.ReadAllBytes(GorevCubugu.ResimDosyasi))))
+                return new Bitmap(oncul, new Size(240, Math.Max(6, 240 * oncul.Height / Math.Max(1, oncul.Width))));
         }
         catch { return null; }
     }
@@ -2461,13 +2461,13 @@ class AnaPencere : Form
         var d = new OpenFileDialog { Title = "Görev çubuğu için resim seç", Filter = "Resim (*.png;*.jpg;*.jpeg;*.bmp;*.gif;*.webp)|*.png;*.jpg;*.jpeg;*.bmp;*.gif;*.webp" };
         string yol;
         using (d) { if (d.ShowDialog(this) != DialogResult.OK) return; yol = d.FileName; }
-        System.Drawing.Image kaynak;
+        Image kaynak;
         // Read through a MemoryStream so the chosen file is not locked. The stream stays open
         // because the image needs it until disposed.
-        try { kaynak = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(yol))); }
+        try { kaynak = Image.FromStream(new MemoryStream(File.ReadAllBytes(yol))); }
         catch { Diyalog.Bilgi(this, "Resim açılamadı", "Bu dosya okunamadı. PNG ya da JPG bir resim seç (WebP'yi Windows açamıyorsa PNG'ye çevir)."); return; }
         var boy = GorevCubugu.CubukBoyutu();
-        System.Drawing.Bitmap sonuc;
+        Bitmap sonuc;
         using (kaynak)
         using (var pen = new GorevResimKirpici(kaynak, boy))
         {
