@@ -241,11 +241,11 @@ class AnaPencere : Form
             SiteyiYenile();
         // Keeps the scroll position only when the same page is redrawn and an old page exists. Any
         // real navigation starts at the top with the entry slide.
-        bool yerindeKal2 = yerindeKal && k == anahtar && sayfa != null;
+        bool yerindeKalacak = yerindeKal && k == anahtar && sayfa != null;
         // AutoScrollPosition reads back as a negative offset but is set with a positive one.
         // Scrolled 300 px down, it reads Y = -300, is stored as 300, and is restored with new
         // Point(0, 300). It must be read before the old page is removed.
-        int kaydirmaYErindeKal = -govde.AutoScrollPosition.Y;
+        int eskiKaydirma = -govde.AutoScrollPosition.Y;
         anahtar = k;
         govde.SuspendLayout();
         if (sayfa != null) { govde.Controls.Remove(sayfa); sayfa.Dispose(); }
@@ -275,13 +275,13 @@ class AnaPencere : Form
         govde.AutoScrollPosition = new Point();
         govde.Controls.Add(sayfa);
         govde.ResumeLayout();
-        if (yerindeKal2)
+        if (yerindeKalacak)
         {
             /* İçerik aynı yerde kalır; giriş kaydırması yapılmaz. */
             girisKaydir = 0;
             if (sayfaGiris != null) sayfaGiris.Hemen(1f);
             Yerlestir();
-            govde.AutoScrollPosition = new Point(0, kaydirmaYErindeKal);
+            govde.AutoScrollPosition = new Point(0, eskiKaydirma);
             ust.Invalidate();
         }
         else
@@ -601,8 +601,8 @@ class AnaPencere : Form
             Ekle(new Paragraf("Pack listesi henüz alınamadı; QuaraNix sitesine bağlanınca gelir.", R.Soluk));
             return;
         }
-        var liste2 = site.Where(o => o.Yapimci == yapimci.Id).ToList();
-        Ekle(new YapimciAfis(yapimci, liste2.Count) { DiscordAc = () => DavetAc(yapimci) });
+        var yapimciPackleri = site.Where(o => o.Yapimci == yapimci.Id).ToList();
+        Ekle(new YapimciAfis(yapimci, yapimciPackleri.Count) { DiscordAc = () => DavetAc(yapimci) });
         // Members, and makers without the server requirement, skip this. Non-members see either a
         // re-login banner or a join banner.
         if (yapimci.SunucuSarti && !yapimci.Uye)
@@ -624,11 +624,11 @@ class AnaPencere : Form
                 }
             }
         }
-        if (liste2.Count == 0)
+        if (yapimciPackleri.Count == 0)
             Ekle(new Paragraf(yapimci.Ad + " pack'leri henüz yüklenmedi; eklendiğinde burada görünecek.", R.Soluk));
         else
         {
-            var izgara = PackIzgarasi(liste2);
+            var izgara = PackIzgarasi(yapimciPackleri);
             AramaEkle(yapimci.Ad + " pack'lerinde ara", izgara).Suzgecler = new[] { "Tümü", "Kurulu" };
             Ekle(izgara);
         }
@@ -1421,16 +1421,16 @@ class AnaPencere : Form
                     isi.Durum = "Başlıyor...";
                     ThreadPool.QueueUserWorkItem(__ =>
                     {
-                        string h2 = null;
+                        string indirmeHatasi = null;
                         try { YtIndirici.Indir(isi, sec, sure); }
                         catch (OperationCanceledException) { }
-                        catch (Exception e) { h2 = e.Message; }
+                        catch (Exception e) { indirmeHatasi = e.Message; }
                         try
                         {
                             BeginInvoke(new Action(() =>
                             {
                                 bitir();
-                                if (h2 != null) Diyalog.Bilgi(this, "İndirilemedi", h2);
+                                if (indirmeHatasi != null) Diyalog.Bilgi(this, "İndirilemedi", indirmeHatasi);
                             }));
                         }
                         catch { }
