@@ -366,8 +366,7 @@ class AnaPencere : Form
         });
 
         Ekle(new Baslik("Uygulamalar"));
-        var kutular = new UygulamaKutulari { Ac = k => menu.Sec(k) };
-        Ekle(kutular);
+        Ekle(new UygulamaKutulari { Ac = k => menu.Sec(k) });
 
         Ekle(new Baslik("Bize yaz", "Yazdıkların doğrudan QuaraNix ekibine gider"));
         Ekle(new Baglantilar(k => GeriBildirimPenceresi.Ac(this, k),
@@ -1987,7 +1986,7 @@ class AnaPencere : Form
         perde.Invalidate(true);
         ThreadPool.QueueUserWorkItem(_ =>
         {
-            var hata = Hesap.Giris(new Action<string>(m => { }));
+            var hata = Hesap.Giris(m => { });
             if (hata == null && Hesap.Dogrula() == 401)
                 hata = "Bu Discord hesabı QuaraNix erken erişim listesinde değil. Davet için QuaraNix'in sahibine yaz.";
             try { BeginInvoke(new Action(() =>
@@ -2507,8 +2506,7 @@ class AnaPencere : Form
         // that copy, and the Secili lambdas read it too.
         Action kaydet = () => { ayar.Yaz(); onizleme.AyarYenile(); foreach (Control c in sayfa.Controls) c.Invalidate(); };
 
-        var kart = Izgara(new[] { katalog }, false);
-        Ekle(kart);
+        Ekle(Izgara(new[] { katalog }, false));
 
         Ekle(new Baslik("Canlı deneme", "Ayarları değiştirince kutuda hemen görürsün; masaüstündeki iz de aynısı."));
         Ekle(onizleme);
