@@ -278,7 +278,7 @@ static class DiscordEtkinlik
     /// Frame layout: 4-byte op, 4-byte payload length, then the UTF-8 JSON. BitConverter uses
     /// machine byte order. Example: 20 JSON bytes make a 28-byte frame.
     /// </summary>
-    static void Yaz(System.IO.Stream k, int op, string json)
+    static void Yaz(Stream k, int op, string json)
     {
         var v = Encoding.UTF8.GetBytes(json);
         var b = new byte[8 + v.Length];
@@ -289,7 +289,7 @@ static class DiscordEtkinlik
         k.Flush();
     }
 
-    static string Oku(System.IO.Stream k)
+    static string Oku(Stream k)
     {
         var b = new byte[8];
         int s = 0;
@@ -433,7 +433,7 @@ static class GuncellemeBildirici
 
     static string DosyaOzeti()
     {
-        using (var sha = System.Security.Cryptography.SHA256.Create())
+        using (var sha = SHA256.Create())
         using (var f = File.OpenRead(Application.ExecutablePath))
             return BitConverter.ToString(sha.ComputeHash(f)).Replace("-", "").ToLowerInvariant();
     }
