@@ -12,7 +12,7 @@ static class Veri {
   /// <summary>
   /// Raises the serializer's default length limit so a large catalogue does not throw.
   /// </summary>
-  static readonly JavaScriptSerializer js = new JavaScriptSerializer { MaxJsonLength = 2147483647 };
+  static readonly JavaScriptSerializer js = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
   public static List<KatalogOge> Eklentiler = new List<KatalogOge>();
   public static List<KatalogOge> Temalar = new List<KatalogOge>();
   public static List<KatalogOge> Packler = new List<KatalogOge>();
