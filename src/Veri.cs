@@ -77,10 +77,10 @@ static class Veri {
     Packler.AddRange(PackMotoru.Liste());
     KuruluSurum = "";
     try {
-      string ssurum = Path.Combine(Yol.Yama, "yamalar.json");
+      string surumDosyasi = Path.Combine(Yol.Yama, "yamalar.json");
       // Only "surum" is pulled with a regex, and the first match wins. It stays "" when the key is
       // absent or the file is unreadable.
-      if (File.Exists(ssurum)) { var sm = Regex.Match(File.ReadAllText(ssurum), "\"surum\"\\s*:\\s*\"([^\"]*)\""); if (sm.Success) KuruluSurum = sm.Groups[1].Value; }
+      if (File.Exists(surumDosyasi)) { var sm = Regex.Match(File.ReadAllText(surumDosyasi), "\"surum\"\\s*:\\s*\"([^\"]*)\""); if (sm.Success) KuruluSurum = sm.Groups[1].Value; }
     } catch { }
     try {
       if (File.Exists(KatalogDosyasi)) {
@@ -252,7 +252,7 @@ static class Veri {
       if (PackMotoru.Acik) {
         // Written only when the response parses as a JSON object and differs from the cache.
         // Failures are ignored.
-        try { string json2 = CfSite.Metin("/api/packler"); if (Json(json2) != null && (!File.Exists(PackDosyasi) || File.ReadAllText(PackDosyasi) != json2)) { File.WriteAllText(PackDosyasi, json2); degisti = true; } } catch { }
+        try { string packJson = CfSite.Metin("/api/packler"); if (Json(packJson) != null && (!File.Exists(PackDosyasi) || File.ReadAllText(PackDosyasi) != packJson)) { File.WriteAllText(PackDosyasi, packJson); degisti = true; } } catch { }
       }
       // The catalogue is written last. If a preview download throws earlier, the cache keeps the
       // old text, the comparison still differs next time, and the whole refresh is retried.
