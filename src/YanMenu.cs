@@ -209,10 +209,10 @@ internal class YanMenu : Control
                     {
                         // Clips to the circle so the avatar is drawn round, then restores the
                         // previous clip for later drawing.
-                        var kirpintimak = g.Clip;
+                        var onceki = g.Clip;
                         g.SetClip(yol, CombineMode.Intersect);
                         g.DrawImage(img, av);
-                        g.Clip = kirpintimak; kirpintimak.Dispose();
+                        g.Clip = onceki; onceki.Dispose();
                     }
                     else using (var dol = new SolidBrush(R.Saydam(R.Vurgu, 60))) g.FillPath(dol, yol);
                     using (var kal = new Pen(R.Saydam(R.Vurgu, 140), 1.5f)) g.DrawEllipse(kal, av);
