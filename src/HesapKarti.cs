@@ -59,12 +59,12 @@ class HesapKarti : Blok
         Rectangle av = new Rectangle(24, 20, 48, 48);
         if (Hesap.Girisli && avatar != null)
         {
-            using (GraphicsPath dal = new GraphicsPath())
+            using (GraphicsPath daire = new GraphicsPath())
             {
-                dal.AddEllipse(av);
+                daire.AddEllipse(av);
                 // The previous clip is restored so the circular clip doesn't cut later drawing.
                 Region onceki = g.Clip;
-                g.SetClip(dal);
+                g.SetClip(daire);
                 g.DrawImage(avatar, av);
                 g.Clip = onceki; onceki.Dispose();
             }
