@@ -87,13 +87,13 @@ class Baglantilar : Blok
             // to 4 px.
             r.Offset(0, -(int)Math.Round(4 * t));
 
-            RectangleF g = new RectangleF(r.X + 0.5f, r.Y + 0.5f, r.Width - 1, r.Height - 1);
-            R.Kutu(a, g, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
+            RectangleF k = new RectangleF(r.X + 0.5f, r.Y + 0.5f, r.Width - 1, r.Height - 1);
+            R.Kutu(a, k, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
             // Gradient border appears on hover
             if (t > 0.01f)
-            using (LinearGradientBrush kenar = R.Gradyan(g, (int)(230 * t), 35))
+            using (LinearGradientBrush kenar = R.Gradyan(k, (int)(230 * t), 35))
             using (Pen kalem = new Pen(kenar, 1.4f))
-            using (GraphicsPath yol = R.Yuvarlak(g, 14)) a.DrawPath(kalem, yol);
+            using (GraphicsPath yol = R.Yuvarlak(k, 14)) a.DrawPath(kalem, yol);
 
             RectangleF kutu = new RectangleF(r.X + 18, r.Y + (r.Height - 40) / 2, 40, 40);
             using (GraphicsPath yol = R.Yuvarlak(kutu, 12))
