@@ -75,43 +75,43 @@ class Baglantilar : Blok
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        Graphics a = e.Graphics;
-        a.Clear(R.Zemin);
+        Graphics g = e.Graphics;
+        g.Clear(R.Zemin);
 
         for (int i = 0; i < ogeler.Length; i++)
         {
             Rectangle r = Alan(i);
             float t = Animasyon.Yumusak(Parlama(i).Deger);
-            R.Golge(a, r, 14, t);
+            R.Golge(g, r, 14, t);
             // The shadow is drawn before the offset, so it stays at rest while the card lifts up
             // to 4 px.
             r.Offset(0, -(int)Math.Round(4 * t));
 
             RectangleF k = new RectangleF(r.X + 0.5f, r.Y + 0.5f, r.Width - 1, r.Height - 1);
-            R.Kutu(a, k, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
+            R.Kutu(g, k, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
             // Gradient border appears on hover
             if (t > 0.01f)
             using (LinearGradientBrush kenar = R.Gradyan(k, (int)(230 * t), 35))
             using (Pen kalem = new Pen(kenar, 1.4f))
-            using (GraphicsPath yol = R.Yuvarlak(k, 14)) a.DrawPath(kalem, yol);
+            using (GraphicsPath yol = R.Yuvarlak(k, 14)) g.DrawPath(kalem, yol);
 
             RectangleF kutu = new RectangleF(r.X + 18, r.Y + (r.Height - 40) / 2, 40, 40);
             using (GraphicsPath yol = R.Yuvarlak(kutu, 12))
             using (LinearGradientBrush f = R.Gradyan(kutu, 40 + (int)(60 * t), 45))
-                a.FillPath(f, yol);
-            R.Yaz(a, ogeler[i].Item3, R.Ikon(16), Rectangle.Round(kutu), R.Karistir(R.Vurgu, Color.White, t * 0.6f), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                g.FillPath(f, yol);
+            R.Yaz(g, ogeler[i].Item3, R.Ikon(16), Rectangle.Round(kutu), R.Karistir(R.Vurgu, Color.White, t * 0.6f), TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
 
             // The text column is the card minus 72 px on the left and 36 px for the arrow. The
             // heading drops to 11 pt when 13 pt bold doesn't fit.
             Font bas = TextRenderer.MeasureText(ogeler[i].Item2, R.Y(13, true)).Width <= r.Width - 108 ? R.Y(13, true) : R.Y(11, true);
-            R.Yaz(a, ogeler[i].Item2, bas,
+            R.Yaz(g, ogeler[i].Item2, bas,
                 new Rectangle(r.X + 72, r.Y + 18, r.Width - 108, 26), R.Metin, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
             // Item4 is called on every paint, so the subtitle shows its current value.
-            R.Yaz(a, ogeler[i].Item4(), R.Y(10),
+            R.Yaz(g, ogeler[i].Item4(), R.Y(10),
                 new Rectangle(r.X + 72, r.Y + 46, r.Width - 108, 22), R.Ikincil, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding);
 
             // The arrow slides up to 4 px right as the hover fades in.
-            R.Yaz(a, "\uE76C", R.Ikon(10), new Rectangle(r.Right - 36 + (int)(4 * t), r.Y, 20, r.Height),
+            R.Yaz(g, "\uE76C", R.Ikon(10), new Rectangle(r.Right - 36 + (int)(4 * t), r.Y, 20, r.Height),
                 R.Karistir(R.Ikincil, R.Vurgu, t), TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
     }

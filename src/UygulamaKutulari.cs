@@ -87,38 +87,38 @@ class UygulamaKutulari : Blok
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        Graphics a = e.Graphics;
-        a.Clear(R.Zemin);
-        a.SmoothingMode = SmoothingMode.AntiAlias;
+        Graphics g = e.Graphics;
+        g.Clear(R.Zemin);
+        g.SmoothingMode = SmoothingMode.AntiAlias;
         for (int i = 0; i < ogeler.Count; i++)
         {
             bool pasif = Pasif(ogeler[i][0]);
             Rectangle r = Alan(i);
             float t = Animasyon.Yumusak(parlama[i].Deger);
-            R.Golge(a, r, 14, t);
+            R.Golge(g, r, 14, t);
             r.Offset(0, -(int)Math.Round(4 * t));
             RectangleF k = new RectangleF(r.X + 0.5f, r.Y + 0.5f, r.Width - 1, r.Height - 1);
-            R.Kutu(a, k, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
+            R.Kutu(g, k, 14, R.Karistir(R.Kart, R.KartUst, t), R.Kenar);
             if (t > 0.01f)
                 using (LinearGradientBrush kenar = R.Gradyan(k, (int)(230 * t), 35))
                 using (Pen kalem = new Pen(kenar, 1.4f))
-                using (GraphicsPath yol = R.Yuvarlak(k, 14)) a.DrawPath(kalem, yol);
+                using (GraphicsPath yol = R.Yuvarlak(k, 14)) g.DrawPath(kalem, yol);
 
-            R.LogoCiz(a, ogeler[i][0], new Rectangle(r.X + 18, r.Y + 18, 36, 36), false);
-            R.Yaz(a, ogeler[i][1], R.Y(13, true), new Rectangle(r.X + 18, r.Y + 62, r.Width - 36, 24), pasif ? R.Soluk : R.Metin,
+            R.LogoCiz(g, ogeler[i][0], new Rectangle(r.X + 18, r.Y + 18, 36, 36), false);
+            R.Yaz(g, ogeler[i][1], R.Y(13, true), new Rectangle(r.X + 18, r.Y + 62, r.Width - 36, 24), pasif ? R.Soluk : R.Metin,
                 TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
-            R.Yaz(a, ogeler[i][2], R.Y(9.5f), new Rectangle(r.X + 18, r.Y + 86, r.Width - 36, 18), R.Ikincil,
+            R.Yaz(g, ogeler[i][2], R.Y(9.5f), new Rectangle(r.X + 18, r.Y + 86, r.Width - 36, 18), R.Ikincil,
                 TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPadding);
             if (pasif)
             {
                 // "Yakında" badge, as on the menu row.
                 int gn = TextRenderer.MeasureText("Yakında", R.Y(8, true)).Width + 12;
                 var rz = new Rectangle(r.Right - 16 - gn, r.Y + 16, gn, 20);
-                R.Kutu(a, rz, 10, R.Saydam(R.Soluk, 40));
-                R.Yaz(a, "Yakında", R.Y(8, true), rz, R.Ikincil, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                R.Kutu(g, rz, 10, R.Saydam(R.Soluk, 40));
+                R.Yaz(g, "Yakında", R.Y(8, true), rz, R.Ikincil, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             }
             else
-                R.Yaz(a, "\uE76C", R.Ikon(10), new Rectangle(r.Right - 34 + (int)(4 * t), r.Y + 18, 20, 36),
+                R.Yaz(g, "\uE76C", R.Ikon(10), new Rectangle(r.Right - 34 + (int)(4 * t), r.Y + 18, 20, 36),
                     R.Karistir(R.Ikincil, R.Vurgu, t), TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
         }
     }
