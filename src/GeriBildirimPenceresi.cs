@@ -118,7 +118,7 @@ class GeriBildirimPenceresi : Form {
         // If attribute 20 returns nonzero, the same value is retried with 19. Failures and
         // exceptions are ignored so the window still opens.
         try { if (DwmSetWindowAttribute(Handle, 20, ref koyu, sizeof(int)) != 0) DwmSetWindowAttribute(Handle, 19, ref koyu, sizeof(int)); } catch { }
-        int kenarlik = 0x00150F0C; try { DwmSetWindowAttribute(Handle, 35, ref kenarlik, sizeof(int)); } catch { }
+        int zemin = 0x00150F0C; try { DwmSetWindowAttribute(Handle, 35, ref zemin, sizeof(int)); } catch { }
     }
 
     protected override void OnShown(EventArgs e) {

@@ -184,7 +184,7 @@ class KutuIzgara : Blok
             base.OnHandleCreated(e);
             int koyu = 1;
             try { if (DwmSetWindowAttribute(Handle, 20, ref koyu, sizeof(int)) != 0) DwmSetWindowAttribute(Handle, 19, ref koyu, sizeof(int)); } catch { }
-            int kenarlik = 0x00150F0C; try { DwmSetWindowAttribute(Handle, 35, ref kenarlik, sizeof(int)); } catch { }
+            int zemin = 0x00150F0C; try { DwmSetWindowAttribute(Handle, 35, ref zemin, sizeof(int)); } catch { }
         }
     }
 }
